@@ -1,0 +1,162 @@
+using GoogleARCore;
+using UnityEngine;
+
+class ARManager : MonoBehaviour
+{
+    public enum ARSupportState
+    {
+        Unknown,
+        NotSupported,
+        SupportedButNotInstalled,
+        Supported
+    }
+
+    public enum ScanningState
+    {
+        Initializing,
+        Scanning,
+        PlacingObject,
+        ObjectPlaced
+    }
+
+    const string _cameraPermissionName = "android.permission.CAMERA";
+
+    [SerializeField] private Camera _arCamera;
+    [SerializeField] private GameObject _planeVisualiser;
+
+    private static ARSupportState _supportState = ARSupportState.Unknown;
+    private static AsyncTask<ApkAvailabilityStatus> _availabilityCheck;
+
+    private GameObject _placedObject;
+    private Vector3 _placedObjectScale;
+    private bool _showPlanes;
+    private bool _isRunning;
+
+    public static ARSupportState ARSupportedState
+    {
+        get
+        {
+            if (_availabilityCheck == null)
+            {
+                _availabilityCheck = Session.CheckApkAvailability();
+            }
+
+            if (_availabilityCheck.IsComplete)
+            {
+                _supportState = ToSupportState(_availabilityCheck.Result);
+                _availabilityCheck = null;
+            }
+
+            return _supportState;
+        }
+    }
+
+    public ScanningState CurrentState { get; private set; }
+    public bool IsObjectLockedInPosition { get; set; }
+    public float ArToWorldScale { get; set; } = 1f;
+
+    public Camera ARCamera
+    {
+        get { return _arCamera; }
+    }
+
+    private static ARSupportState ToSupportState(ApkAvailabilityStatus status)
+    {
+        switch (status)
+        {
+            case ApkAvailabilityStatus.SupportedInstalled:
+                return ARSupportState.Supported;
+            case ApkAvailabilityStatus.SupportedNotInstalled:
+            case ApkAvailabilityStatus.SupportedApkTooOld:
+                return ARSupportState.SupportedButNotInstalled;
+            case ApkAvailabilityStatus.UnsupportedDeviceNotCapable:
+                return ARSupportState.NotSupported;
+            default:
+                return ARSupportState.Unknown;
+        }
+    }
+
+    // As ARCore's session does when it starts: asks for the camera and for ARCore to be installed if they're missing.
+    public void Begin(bool showPlanes)
+    {
+        _showPlanes = showPlanes;
+        _isRunning = true;
+        CurrentState = ScanningState.Initializing;
+
+        if (!AndroidPermissionsManager.IsPermissionGranted(_cameraPermissionName))
+        {
+            AndroidPermissionsManager.RequestPermission(_cameraPermissionName);
+        }
+
+        if (ARSupportedState == ARSupportState.SupportedButNotInstalled)
+        {
+            Session.RequestApkInstallation(true);
+        }
+    }
+
+    public void End()
+    {
+        _isRunning = false;
+        Destroy(gameObject);
+    }
+
+    public void StartPlacingObject(GameObject objectToPlace, float scale)
+    {
+        _placedObject = objectToPlace;
+        _placedObjectScale = objectToPlace.transform.localScale;
+        _placedObject.SetActive(false);
+        ArToWorldScale = scale;
+        IsObjectLockedInPosition = false;
+    }
+
+    private void Update()
+    {
+        if (!_isRunning)
+        {
+            return;
+        }
+
+        if (Session.Status != SessionStatus.Tracking)
+        {
+            CurrentState = ScanningState.Initializing;
+            _planeVisualiser.SetActive(false);
+            return;
+        }
+
+        Pose devicePose = Frame.Pose;
+        _arCamera.transform.position = devicePose.position;
+        _arCamera.transform.rotation = devicePose.rotation;
+
+        TrackableHit hit;
+        bool isFloorFound = Frame.Raycast(devicePose.position, _arCamera.transform.forward, out hit);
+        _planeVisualiser.SetActive(_showPlanes && isFloorFound);
+        if (isFloorFound)
+        {
+            _planeVisualiser.transform.position = ((DetectedPlane)hit.Trackable).CenterPose.position;
+        }
+
+        if (_placedObject == null)
+        {
+            CurrentState = ScanningState.Scanning;
+            return;
+        }
+
+        if (IsObjectLockedInPosition && _placedObject.activeSelf)
+        {
+            CurrentState = ScanningState.ObjectPlaced;
+        }
+        else if (isFloorFound)
+        {
+            _placedObject.transform.position = hit.Pose.position;
+            _placedObject.transform.rotation = Quaternion.Euler(0f, devicePose.rotation.eulerAngles.y, 0f);
+            _placedObject.SetActive(true);
+            CurrentState = ScanningState.PlacingObject;
+        }
+        else
+        {
+            CurrentState = ScanningState.Scanning;
+        }
+
+        _placedObject.transform.localScale = _placedObjectScale / ArToWorldScale;
+    }
+}
