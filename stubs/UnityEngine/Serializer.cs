@@ -89,6 +89,12 @@ namespace UnityEngine
         static object Convert(JToken token, Type type)
         {
             if (token.Type == JTokenType.Null) return null;
+            if (token.Type == JTokenType.String && type != typeof(string))
+            {
+                var implicitFromString = type.GetMethods(BindingFlags.Static | BindingFlags.Public)
+                    .FirstOrDefault(m => m.Name == "op_Implicit" && m.ReturnType == type && m.GetParameters()[0].ParameterType == typeof(string));
+                if (implicitFromString != null) return implicitFromString.Invoke(null, new object[] { (string)token });
+            }
             if (typeof(Object).IsAssignableFrom(type))
             {
                 var path = (string)token;
@@ -109,12 +115,6 @@ namespace UnityEngine
                 var list = (IList)Activator.CreateInstance(type);
                 foreach (var t in (JArray)token) list.Add(Convert(t, type.GetGenericArguments()[0]));
                 return list;
-            }
-            if (token.Type == JTokenType.String)
-            {
-                var implicitFromString = type.GetMethods(BindingFlags.Static | BindingFlags.Public)
-                    .FirstOrDefault(m => m.Name == "op_Implicit" && m.ReturnType == type && m.GetParameters()[0].ParameterType == typeof(string));
-                if (implicitFromString != null) return implicitFromString.Invoke(null, new object[] { (string)token });
             }
             if (token is JObject json)
             {
