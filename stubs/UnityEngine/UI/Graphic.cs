@@ -1,15 +1,17 @@
-// Stand-in for Unity's UI base types (UnityEngine.UI): Graphic, Image, CanvasGroup, RectTransform.
+// Stand-in for Unity's UI visuals (UnityEngine.UI): Graphic, Image, RawImage, CanvasGroup, Canvas, AspectRatioFitter;
+// they only keep their state.
 using System;
 
 namespace UnityEngine
 {
-    public partial class RectTransform : Transform
-    {
-    }
-
     public partial class CanvasGroup : Behaviour
     {
         public float alpha = 1f;
+        public bool interactable = true;
+    }
+
+    public class Canvas : Behaviour
+    {
     }
 }
 
@@ -30,5 +32,24 @@ namespace UnityEngine.UI
 
     public partial class Image : Graphic
     {
+        [SerializeField] float m_FillAmount = 1f;
+
+        public Sprite sprite;
+
+        public float fillAmount
+        {
+            get => m_FillAmount;
+            set => m_FillAmount = Mathf.Clamp01(value);
+        }
+    }
+
+    public class RawImage : Graphic
+    {
+        public Texture texture;
+    }
+
+    public class AspectRatioFitter : MonoBehaviour
+    {
+        public float aspectRatio = 1f;
     }
 }
