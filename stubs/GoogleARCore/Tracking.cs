@@ -1,6 +1,7 @@
 // Stand-in for ARCore's tracking (GoogleARCore): the session tracks once ARCore is installed and the camera allowed;
 // the phone is held still at the session's origin, tilted down at the floor; the floor is a plane below it, found
 // (device setting "arFloor": "found", the default) or never found ("none"), that rays cast at it hit.
+using Stubs;
 using UnityEngine;
 
 namespace GoogleARCore
@@ -18,7 +19,7 @@ namespace GoogleARCore
         {
             get
             {
-                if (CheckApkAvailability().Result != ApkAvailabilityStatus.SupportedInstalled)
+                if (Device.Get("arcore", "") != nameof(ApkAvailabilityStatus.SupportedInstalled))
                 {
                     return SessionStatus.ErrorApkNotAvailable;
                 }
@@ -60,7 +61,7 @@ namespace GoogleARCore
         {
             hitResult = default;
             direction = direction.normalized;
-            if (Session.Status != SessionStatus.Tracking || Stubs.Device.Get("arFloor", "found") != "found" || direction.y >= 0f)
+            if (Session.Status != SessionStatus.Tracking || Device.Get("arFloor", "found") != "found" || direction.y >= 0f)
             {
                 return false;
             }

@@ -1,3 +1,4 @@
+using System.Runtime.CompilerServices;
 using GoogleARCore;
 using UnityEngine;
 
@@ -36,15 +37,11 @@ class ARManager : MonoBehaviour
     {
         get
         {
-            if (_availabilityCheck == null)
-            {
-                _availabilityCheck = Session.CheckApkAvailability();
-            }
-
             if (_availabilityCheck.IsComplete)
             {
                 _supportState = ToSupportState(_availabilityCheck.Result);
-                _availabilityCheck = null;
+                // Asked again for next time: ARCore may be installed meanwhile.
+                _availabilityCheck = Session.CheckApkAvailability();
             }
 
             return _supportState;
@@ -58,6 +55,13 @@ class ARManager : MonoBehaviour
     public Camera ARCamera
     {
         get { return _arCamera; }
+    }
+
+    // ARCore answers on a later frame, so it's asked as the game loads, to be known when the garage first shows.
+    [ModuleInitializer]
+    internal static void CheckARSupport()
+    {
+        _availabilityCheck = Session.CheckApkAvailability();
     }
 
     private static ARSupportState ToSupportState(ApkAvailabilityStatus status)
