@@ -126,7 +126,7 @@ internal class ShopController : MonoBehaviour
                 SingletonBehaviour<GarageUI>.Instance.SetInteractiveStateOnAllButtonsExcept(GarageUI.Buttons.None, true);
             }
 
-            SingletonBehaviour<GarageController>.Instance.FocusOnVehicle(vehicleConfig, focusOnGarage: true);
+            SingletonBehaviour<GarageController>.Instance.FocusOnVehicle(vehicleConfig, instant: true);
             Hide();
         });
     }

@@ -1,4 +1,5 @@
 using UnityEngine;
+using Assets.Scripts;
 using EVP;
 using FluffyUnderware.Curvy;
 using TMPro;

@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using UnityEngine;
+using Cinemachine;
 using UnityEngine.Playables;
 
 class TutorialIntro : MonoBehaviour

@@ -6,6 +6,7 @@ using System.Linq;
 using System.Linq.Tests;
 using FluffyUnderware.Curvy;
 using UnityEngine;
+using Assets.Scripts;
 using UnityEngine.Audio;
 using Debug = UnityEngine.Debug;
 using Opencoding.CommandHandlerSystem;
@@ -54,6 +55,7 @@ class RaceController : SingletonBehaviour<RaceController>
     public enum RaceState
     {
         Initializing,
+        WaitingForFirstInput,
         WaitingToStart,
         Racing,
         Finished

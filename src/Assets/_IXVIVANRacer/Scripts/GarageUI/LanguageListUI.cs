@@ -35,7 +35,7 @@ class LanguageListUI : MonoBehaviour
 			GameObject newButton = Instantiate(_languageButtonPrototype);
 			newButton.transform.SetParent(_languageButtonPrototype.transform.parent, false);
 			newButton.SetActive(true);
-			newButton.GetComponent<LanguageSelectorButton>().Setup(language, this, onLanguageSelected);
+			newButton.GetComponent<LanguageSelectorButton>().Setup(language, GetComponentInParent<SettingsUI>() != null, onLanguageSelected);
 			_buttons.Add(newButton);
 		}
 	}

@@ -265,7 +265,7 @@ class StartupController : MonoBehaviour
 
         Debug.Log("Got OBB path "+mainPath+" Loading Garage");
         
-        LoadNextScene();
+        SelectLanguage();
     }
     
     void ShowMessage(string text) {

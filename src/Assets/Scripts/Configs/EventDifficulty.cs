@@ -1,0 +1,7 @@
+// Each value names the language term "Track Difficulty <value>", as TrackConfig.TrackDifficulty does.
+enum EventDifficulty
+{
+    Easy,
+    Medium,
+    Hard
+}

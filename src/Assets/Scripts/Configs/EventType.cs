@@ -1,0 +1,5 @@
+enum EventType
+{
+    Race,
+    TimeTrial
+}

@@ -1,0 +1,5 @@
+enum RaceDirection
+{
+    Forwards,
+    Backwards
+}

@@ -1,0 +1,7 @@
+using System;
+
+interface IObservableValue
+{
+    int Value { get; }
+    event Action<int> OnValueChanged;
+}

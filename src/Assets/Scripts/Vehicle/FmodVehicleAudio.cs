@@ -1,0 +1,22 @@
+using UnityEngine;
+
+// The vehicle's engine sound (an FMOD event in the original): it runs from the start of the race until Stop; the
+// human's engine plays louder than the other vehicles'.
+class FmodVehicleAudio : MonoBehaviour
+{
+    [SerializeField]
+    private AudioSource _engineAudioSource;
+    [SerializeField]
+    private float _otherVehicleVolume = 0.5f;
+
+    public void Setup(bool isHuman)
+    {
+        _engineAudioSource.volume = isHuman ? 1f : _otherVehicleVolume;
+        _engineAudioSource.Play();
+    }
+
+    public void Stop()
+    {
+        _engineAudioSource.Stop();
+    }
+}
