@@ -6,8 +6,11 @@ namespace UnityEngine
     public class AudioSource : Behaviour
     {
         public AudioMixerGroup outputAudioMixerGroup;
+        public bool mute;
+        public float volume = 1f;
 
         public void Play() { }
+        public void Stop() { }
         public void PlayOneShot(AudioClip clip) { }
     }
 }

@@ -21,7 +21,7 @@ class LoadingScreen : SingletonBehaviour<LoadingScreen>
         _backgroundImage.gameObject.SetActive(false);
     }
 
-    public void Show(RaceEventConfig raceEventConfig)
+    public void Show(RaceEventConfig raceEventConfig = null)
     {
         if(raceEventConfig == null)
         {

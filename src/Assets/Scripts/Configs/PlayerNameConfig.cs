@@ -1,5 +1,4 @@
 using System.Linq;
-using System.Linq.Tests;
 using UnityEngine;
 
 class PlayerNameConfig : Utils.ScriptableObjectSingleton<PlayerNameConfig>

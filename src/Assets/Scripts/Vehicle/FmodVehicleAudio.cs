@@ -1,7 +1,7 @@
 using UnityEngine;
 
-// The vehicle's engine sound (an FMOD event in the original): it runs from the start of the race until Stop; the
-// human's engine plays louder than the other vehicles'.
+// The vehicle's engine sound (an FMOD event in the original): it plays from Setup until Stop; the human's engine plays
+// louder than the other vehicles'.
 class FmodVehicleAudio : MonoBehaviour
 {
     [SerializeField]

@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Linq.Tests;
 using FluffyUnderware.Curvy;
 using UnityEngine;
 using Assets.Scripts;
