@@ -58,7 +58,9 @@ class ARManager : MonoBehaviour
     }
 
     // ARCore answers on a later frame, so it's asked as the game loads, to be known when the garage first shows.
+#pragma warning disable CA2255
     [ModuleInitializer]
+#pragma warning restore CA2255
     internal static void CheckARSupport()
     {
         _availabilityCheck = Session.CheckApkAvailability();

@@ -42,7 +42,7 @@ internal class VehicleSelectionUI : MonoBehaviour
         {
             var button = Instantiate(_vehicleButtonTemplate, _vehicleButtonTemplate.transform.parent, false);
             button.name = "Vehicle " + vehicleConfig.AssetName;
-            button.GetComponentInChildren<TextMeshProUGUI>().text = vehicleConfig.FullName;
+            button.GetComponentInChildren<TextMeshProUGUI>(true).text = vehicleConfig.FullName;
             button.onClick.AddListener(() => PreviewVehicle(vehicleConfig));
             button.gameObject.SetActive(true);
             _vehicleButtons.Add(button);
