@@ -34,6 +34,9 @@ namespace UnityEngine
         public int GetInteger(string name) => (int)GetFloat(name);
         public float GetFloat(string name) => _parameters.TryGetValue(name, out var value) ? value : 0f;
 
+        // For the host's screen: an object whose animator was told to hide it (e.g. Visible set false) isn't shown.
+        internal bool IsHidden(string name) => _parameters.TryGetValue(name, out var value) && value == 0f;
+
         public void Rebind()
         {
             _parameters.Clear();

@@ -21,16 +21,11 @@ namespace UnityEngine
         {
             if (typeof(Component).IsAssignableFrom(type)) return (Load(path, typeof(GameObject)) as GameObject)?.GetComponent(type);
             var key = path + "|" + (type == typeof(GameObject) || type == typeof(TextAsset) || typeof(ScriptableObject).IsAssignableFrom(type) ? type.Name : "asset");
-            if (!_loaded.TryGetValue(key, out var asset))
-            {
-                asset = Create(path, type);
-                if (asset != null) asset.name = Path.GetFileName(path);
-                _loaded[key] = asset;
-            }
+            if (!_loaded.TryGetValue(key, out var asset)) asset = _loaded[key] = Create(path, type, key);
             return asset;
         }
 
-        static Object Create(string path, Type type)
+        static Object Create(string path, Type type, string key)
         {
             var file = Path.Combine(Folder, path);
             if (type == typeof(GameObject))
@@ -54,16 +49,21 @@ namespace UnityEngine
             }
             if (File.Exists(file + ".json"))
             {
-                var asset = Serializer.New(type);
+                var asset = (Object)Serializer.New(type);
+                asset.name = Path.GetFileName(path);
+                _loaded[key] = asset;
                 Serializer.Fill(asset, JObject.Parse(File.ReadAllText(file + ".json")));
                 if (asset is ScriptableObject so)
                 {
                     Engine.Send(so, "Awake");
                     Engine.Send(so, "OnEnable");
                 }
-                return (Object)asset;
+                return asset;
             }
-            return typeof(ScriptableObject).IsAssignableFrom(type) ? null : (Object)Serializer.New(type);
+            if (typeof(ScriptableObject).IsAssignableFrom(type)) return null;
+            var blank = (Object)Serializer.New(type);
+            blank.name = Path.GetFileName(path);
+            return blank;
         }
     }
 

@@ -79,9 +79,10 @@ namespace UnityEngine
             return copy;
         }
 
+        // Plain data first, then references to other assets (whose loading may read this one).
         internal static void Fill(object target, JObject json)
         {
-            foreach (var f in Fields(target.GetType()))
+            foreach (var f in Fields(target.GetType()).OrderBy(f => typeof(Object).IsAssignableFrom(f.FieldType.IsArray ? f.FieldType.GetElementType() : f.FieldType)))
                 if (json.TryGetValue(f.Name, out var token)) f.SetValue(target, Convert(token, f.FieldType));
             Normalize(target);
         }

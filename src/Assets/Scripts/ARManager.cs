@@ -1,4 +1,3 @@
-using System.Runtime.CompilerServices;
 using GoogleARCore;
 using UnityEngine;
 
@@ -58,10 +57,8 @@ class ARManager : MonoBehaviour
     }
 
     // ARCore answers on a later frame, so it's asked as the game loads, to be known when the garage first shows.
-#pragma warning disable CA2255
-    [ModuleInitializer]
-#pragma warning restore CA2255
-    internal static void CheckARSupport()
+    [RuntimeInitializeOnLoadMethod]
+    static void CheckARSupport()
     {
         _availabilityCheck = Session.CheckApkAvailability();
     }

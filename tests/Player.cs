@@ -1,0 +1,78 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using Newtonsoft.Json.Linq;
+
+// Starts the built player (host) as its own process on a fresh data folder, feeds it commands, and hands back what it
+// printed and what it saved.
+sealed class Player
+{
+    public readonly string Data = Directory.CreateTempSubdirectory("racer-").FullName;
+
+    public static readonly string[] Tutorial =
+    {
+        "wait 3", "down English", "up English", "wait 20", "down Tap", "up Tap", "wait 5", "down Accelerate", "wait 40",
+        "down Quit", "up Quit", "wait 15", "call InGameTutorialUI.ButtonPressed", "wait 3", "call InGameTutorialUI.ButtonPressed",
+        "wait 5", "down Shop", "up Shop", "wait 3", "down Buy", "up Buy", "wait 1", "down Primary", "up Primary", "wait 5",
+        "call InGameTutorialUI.ScreenTapped", "wait 3",
+    };
+
+    // A game saved after the tutorial, with these vehicles, coins and race points (per event), in English.
+    public Player SavedGame(string[] vehicles, int currency = 0, string points = "")
+    {
+        var events = points.Split(',', StringSplitOptions.RemoveEmptyEntries).Select(p => p.Split('='))
+            .Select(p => new JObject { ["_eventName"] = p[0], ["_points"] = int.Parse(p[1]), ["_seenUnlock"] = true });
+        var save = new JObject
+        {
+            ["_version"] = 5,
+            ["_vehicleManagerSaveData"] = new JObject
+            {
+                ["_vehicleSaveData"] = new JArray(vehicles.Select(v => new JObject { ["_vehicleName"] = v })),
+                ["_hasViewedSinceBeingAbleToAfford"] = new JObject(),
+            },
+            ["_localNotificationManagerSaveData"] = new JObject { ["_timeToAwardFreeVehicle"] = "2030-01-01T00:00:00Z" },
+            ["_metadataManagerSaveData"] = new JObject { ["_metadata"] = new JObject(), ["_hasDownloaded"] = true },
+            ["_currencyManagerSaveData"] = new JObject { ["_currencyAmount"] = currency },
+            ["_raceResultsManagerSaveData"] = new JObject { ["_eventResultsSaveData"] = new JArray(events) },
+            ["_tutorialManagerSaveData"] = new JObject { ["_seenTutorials"] = new JArray("Startup", "ToyPromo", "Event Select") },
+        };
+        File.WriteAllText(Path.Combine(Data, "save.dat"), save.ToString());
+        File.WriteAllText(Path.Combine(Data, "PlayerPrefs.json"), "{\"IXVIVANRacer/LanguageOverride\":\"English\",\"IXVIVANRacer/BenchmarkResult\":40.0}");
+        Directory.CreateDirectory(Path.Combine(Data, "obb"));
+        File.WriteAllText(Path.Combine(Data, "obb", "main.obb"), "");
+        return this;
+    }
+
+    public Player Device(string key, string value)
+    {
+        var file = Path.Combine(Data, "device.json");
+        var settings = File.Exists(file) ? JObject.Parse(File.ReadAllText(file)) : new JObject();
+        settings[key] = value;
+        File.WriteAllText(file, settings.ToString());
+        return this;
+    }
+
+    public string Run(params string[] commands)
+    {
+        var script = Path.Combine(Data, "script.txt");
+        File.WriteAllLines(script, commands.Append("quit"));
+        var start = new ProcessStartInfo("dotnet")
+        {
+            RedirectStandardOutput = true,
+            RedirectStandardError = true,
+            RedirectStandardInput = true,
+        };
+        foreach (var arg in new[] { Path.Combine(AppContext.BaseDirectory, "Host.dll"), "--data", Data, "--script", script }) start.ArgumentList.Add(arg);
+        using var process = Process.Start(start);
+        process.StandardInput.Close();
+        var error = process.StandardError.ReadToEndAsync();
+        var output = process.StandardOutput.ReadToEnd();
+        process.WaitForExit();
+        return output + error.Result;
+    }
+
+    public JObject Save => JObject.Parse(File.ReadAllText(Path.Combine(Data, "save.dat")));
+
+    public JObject Prefs => JObject.Parse(File.ReadAllText(Path.Combine(Data, "PlayerPrefs.json")));
+}
