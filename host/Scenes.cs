@@ -337,7 +337,11 @@ static class Scenes
 
         var recorder = Add<VehicleRecorderUI>(canvas, "Recorder");
         foreach (var goal in new[] { "gold", "silver", "bronze" })
-            Set(recorder, "_" + goal + "Toggle", Go(char.ToUpper(goal[0]) + goal.Substring(1), recorder.transform, typeof(Toggle)).GetComponent<Toggle>());
+        {
+            var toggle = Go(char.ToUpper(goal[0]) + goal.Substring(1), recorder.transform, typeof(Toggle)).GetComponent<Toggle>();
+            toggle.isOn = goal == "gold";
+            Set(recorder, "_" + goal + "Toggle", toggle);
+        }
         Button(recorder.transform, "Record", recorder, "StartRecording");
         Button(recorder.transform, "Save", recorder, "SaveRecording");
         Button(recorder.transform, "Close", recorder, "Hide");

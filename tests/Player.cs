@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
@@ -9,6 +10,7 @@ using Newtonsoft.Json.Linq;
 sealed class Player
 {
     public readonly string Data = Directory.CreateTempSubdirectory("racer-").FullName;
+    public readonly Dictionary<string, string> Environment = new Dictionary<string, string>();
 
     public static readonly string[] Tutorial =
     {
@@ -64,6 +66,7 @@ sealed class Player
             RedirectStandardInput = true,
         };
         foreach (var arg in new[] { Path.Combine(AppContext.BaseDirectory, "Host.dll"), "--data", Data, "--script", script }) start.ArgumentList.Add(arg);
+        foreach (var (key, value) in Environment) start.Environment[key] = value;
         using var process = Process.Start(start);
         process.StandardInput.Close();
         var error = process.StandardError.ReadToEndAsync();

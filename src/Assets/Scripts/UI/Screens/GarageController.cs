@@ -108,6 +108,7 @@ internal class GarageController : SingletonBehaviour<GarageController> {
     }
 
     private void OnVehicleAdded(VehicleConfig vehicleConfig) {
+        _shopController.Setup();
         foreach (var garageSpawnPoint in _spawnPoints)
         {
             if (garageSpawnPoint.CurrentVehicleConfig == null)
@@ -117,8 +118,6 @@ internal class GarageController : SingletonBehaviour<GarageController> {
                 break;
             }
         }
-
-        _shopController.Setup();
     }
 
     public GarageVehicleSpawnPoint GetSpawnPointForVehicleInGarageOrShop(VehicleConfig vehicleConfig) {
