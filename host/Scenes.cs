@@ -338,6 +338,7 @@ static class Scenes
         var recorder = Add<VehicleRecorderUI>(canvas, "Recorder");
         foreach (var goal in new[] { "gold", "silver", "bronze" })
             Set(recorder, "_" + goal + "Toggle", Go(char.ToUpper(goal[0]) + goal.Substring(1), recorder.transform, typeof(Toggle)).GetComponent<Toggle>());
+        foreach (var goal in new[] { "Silver", "Bronze" }) recorder.transform.Find(goal).GetComponent<Toggle>().isOn = false;
         Button(recorder.transform, "Record", recorder, "StartRecording");
         Button(recorder.transform, "Save", recorder, "SaveRecording");
         Button(recorder.transform, "Close", recorder, "Hide");
