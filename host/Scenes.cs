@@ -276,6 +276,8 @@ static class Scenes
     {
         var tips = Add<ARTipsFading>(parent, "Tips");
         Set(tips, "_tips", Enumerable.Range(0, 4).Select(i => Go("Tip" + i, tips.transform, typeof(CanvasGroup), typeof(TextMeshProUGUI)).GetComponent<CanvasGroup>()).ToArray());
+        foreach (var tip in tips.GetComponentsInChildren<TextMeshProUGUI>(true))
+            tip.text = I2.Loc.LocalizationManager.GetTermTranslation("AR Tips/" + (ARManager.ScanningState)tip.transform.GetSiblingIndex());
         return tips;
     }
 

@@ -28,7 +28,8 @@ class ARManager : MonoBehaviour
     private static AsyncTask<ApkAvailabilityStatus> _availabilityCheck;
 
     private GameObject _placedObject;
-    private Vector3 _placedObjectScale;
+    // Where the placed object stands in the room, as ARCore tracks it.
+    private Pose _anchor = new Pose(Vector3.zero, Quaternion.identity);
     private bool _showPlanes;
     private bool _isRunning;
 
@@ -106,7 +107,6 @@ class ARManager : MonoBehaviour
     public void StartPlacingObject(GameObject objectToPlace, float scale)
     {
         _placedObject = objectToPlace;
-        _placedObjectScale = objectToPlace.transform.localScale;
         _placedObject.SetActive(false);
         ArToWorldScale = scale;
         IsObjectLockedInPosition = false;
@@ -127,31 +127,20 @@ class ARManager : MonoBehaviour
         }
 
         Pose devicePose = Frame.Pose;
-        _arCamera.transform.position = devicePose.position;
-        _arCamera.transform.rotation = devicePose.rotation;
-
         TrackableHit hit;
-        bool isFloorFound = Frame.Raycast(devicePose.position, _arCamera.transform.forward, out hit);
-        _planeVisualiser.SetActive(_showPlanes && isFloorFound);
-        if (isFloorFound)
-        {
-            _planeVisualiser.transform.position = ((DetectedPlane)hit.Trackable).CenterPose.position;
-        }
+        bool isFloorFound = Frame.Raycast(devicePose.position, devicePose.rotation * Vector3.forward, out hit);
 
         if (_placedObject == null)
         {
             CurrentState = ScanningState.Scanning;
-            return;
         }
-
-        if (IsObjectLockedInPosition && _placedObject.activeSelf)
+        else if (IsObjectLockedInPosition && _placedObject.activeSelf)
         {
             CurrentState = ScanningState.ObjectPlaced;
         }
         else if (isFloorFound)
         {
-            _placedObject.transform.position = hit.Pose.position;
-            _placedObject.transform.rotation = Quaternion.Euler(0f, devicePose.rotation.eulerAngles.y, 0f);
+            _anchor = new Pose(hit.Pose.position, Quaternion.Euler(0f, devicePose.rotation.eulerAngles.y, 0f));
             _placedObject.SetActive(true);
             CurrentState = ScanningState.PlacingObject;
         }
@@ -160,6 +149,18 @@ class ARManager : MonoBehaviour
             CurrentState = ScanningState.Scanning;
         }
 
-        _placedObject.transform.localScale = _placedObjectScale / ArToWorldScale;
+        // The object keeps its place and size in the game's world (a race's cars are spawned there, full size): the
+        // camera moves around it as the device moves around the anchor, ArToWorldScale times as far, so that the
+        // object shows at 1/ArToWorldScale of its size where it was placed.
+        Quaternion roomToWorld = (_placedObject == null ? Quaternion.identity : _placedObject.transform.rotation) * Quaternion.Inverse(_anchor.rotation);
+        Vector3 origin = _placedObject == null ? Vector3.zero : _placedObject.transform.position;
+        Vector3 ToWorld(Vector3 roomPosition) => origin + roomToWorld * (roomPosition - _anchor.position) * ArToWorldScale;
+        _arCamera.transform.position = ToWorld(devicePose.position);
+        _arCamera.transform.rotation = roomToWorld * devicePose.rotation;
+        _planeVisualiser.SetActive(_showPlanes && isFloorFound);
+        if (isFloorFound)
+        {
+            _planeVisualiser.transform.position = ToWorld(((DetectedPlane)hit.Trackable).CenterPose.position);
+        }
     }
 }
