@@ -6,6 +6,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
+[Collection("Engine")]
 public class ARTests
 {
     static readonly string[] Cars = { "BMW_M4_Motorsport" };
