@@ -39,11 +39,11 @@ static class Scenes
 
     static GameObject Canvas(string name, Transform parent = null) => Go(name, parent, typeof(Canvas));
 
-    // A fixed text on screen (I2's Localize component): the term's translation when the scene loads.
+    // A fixed text on screen (I2's Localize component): the term's translation, in the language of the moment.
     static TextMeshProUGUI Label(Transform parent, string term)
     {
         var label = Add<TextMeshProUGUI>(parent, "Label");
-        label.text = I2.Loc.LocalizationManager.GetTermTranslation(term);
+        label.gameObject.AddComponent<I2.Loc.Localize>().Term = term;
         return label;
     }
 
@@ -135,6 +135,7 @@ static class Scenes
         activator.gameObject.AddComponent<SphereCollider>().radius = 2;
         Set(point, "_vehicleParent", vehicleParent);
         Set(point, "_cameraSpline", spline);
+        Set(point, "_garageVehicleSpawnPointActivator", activator);
         var camera = Add<Camera>(point.transform, "SelectCamera");
         camera.transform.localPosition = new Vector3(0, 2, -6);
         Set(point, "_vehicleSelectCamera", camera);
@@ -150,7 +151,8 @@ static class Scenes
         Go("Decorations", null, typeof(DisableGameObjectOnLowEndDevices));
         var orbitCamera = Go("OrbitCamera", null, typeof(Camera), typeof(VehicleOrbitCamera)).GetComponent<VehicleOrbitCamera>();
         Set(orbitCamera, "_camera", orbitCamera.GetComponent<Camera>());
-        Set(orbitCamera, "_maximumHorizontalSpeed", 0.05f);
+        Set(orbitCamera, "_maximumHorizontalSpeed", 0.01f);
+        Set(orbitCamera, "_smoothing", 5f);
         Set(orbitCamera, "_transitionTimeBetweenVehicles", 1f);
         Set(orbitCamera, "_initialVerticalRotation", 10f);
 
@@ -169,12 +171,15 @@ static class Scenes
         var canvas = Canvas("GarageCanvas").transform;
         var garageUI = Add<GarageUI>(canvas);
         var handler = Add<GarageInteractionHandler>(garageUI.transform, "Background");
+        foreach (var rect in new[] { garageUI.transform, handler.transform }.Cast<RectTransform>())
+            (rect.anchorMin, rect.anchorMax, rect.sizeDelta) = (Vector2.zero, Vector2.one, Vector2.zero);
         Set(garageUI, "_garageInteractionHandler", handler);
         foreach (var (name, method) in new[] { ("Shop", "ShowShop"), ("ArMode", "ShowVehicleInARMode"), ("Customise", "CustomiseVehicle"),
                      ("Race", "SwitchToEventSelectScreen"), ("PhotoMode", "ShareScreenshot"), ("Settings", "ShowSettingsUI"), ("ToyPromo", "ShowToyPromo") })
             Set(garageUI, "_" + char.ToLower(name[0]) + name.Substring(1) + "Button", Button(garageUI.transform, name, garageUI, method).GetComponent<Button>());
         var logo = Add<VehicleLogoUI>(garageUI.transform, "VehicleLogo");
         Set(logo, "_vehicleLogo", Go("Logo", logo.transform, typeof(Image), typeof(AspectRatioFitter)).GetComponent<Image>());
+        Set(logo, "_vehicleLogoCanvasGroup", logo.gameObject.AddComponent<CanvasGroup>());
         Set(garageUI, "_vehicleLogoUI", logo);
 
         var shopUI = Add<ShopUI>(canvas);
@@ -219,9 +224,12 @@ static class Scenes
         Set(settings, "_soundEffectsToggle", Toggle(settings.transform, "SoundEffects", settings, "SoundEffectsToggled").GetComponent<Toggle>());
         Button(settings.transform, "TermsOfService", settings, "ShowTermsOfService");
         Button(settings.transform, "PrivacyPolicy", settings, "ShowPrivacyPolicy");
+        foreach (var name in new[] { "Music", "SoundEffects", "TermsOfService", "PrivacyPolicy" })
+            Label(settings.transform.Find(name), "Settings/" + name);
 
         var customisation = Add<CustomisationUI>(canvas, "Customisation");
         var picker = Add<CurvedColorPickerUI>(customisation.transform, "ColourPicker");
+        ((RectTransform)picker.transform).anchoredPosition = new Vector2(0, -400);
         Set(picker, "_selectableColorButtonTemplate", ColourButton(picker.transform));
         Set(customisation, "_exteriorVehicleColorPickerUI", picker);
 

@@ -19,7 +19,7 @@ sealed class Player
     };
 
     // A game saved after the tutorial, with these vehicles, coins and race points (per event), in English.
-    public Player SavedGame(string[] vehicles, int currency = 0, string points = "")
+    public Player SavedGame(string[] vehicles, int currency = 0, string points = "", bool toyPromoSeen = true)
     {
         var events = points.Split(',', StringSplitOptions.RemoveEmptyEntries).Select(p => p.Split('='))
             .Select(p => new JObject { ["_eventName"] = p[0], ["_points"] = int.Parse(p[1]), ["_seenUnlock"] = true });
@@ -35,7 +35,7 @@ sealed class Player
             ["_metadataManagerSaveData"] = new JObject { ["_metadata"] = new JObject(), ["_hasDownloaded"] = true },
             ["_currencyManagerSaveData"] = new JObject { ["_currencyAmount"] = currency },
             ["_raceResultsManagerSaveData"] = new JObject { ["_eventResultsSaveData"] = new JArray(events) },
-            ["_tutorialManagerSaveData"] = new JObject { ["_seenTutorials"] = new JArray("Startup", "ToyPromo", "Event Select") },
+            ["_tutorialManagerSaveData"] = new JObject { ["_seenTutorials"] = new JArray(new[] { "Startup", "ToyPromo", "Event Select" }.Where(t => toyPromoSeen || t != "ToyPromo")) },
         };
         File.WriteAllText(Path.Combine(Data, "save.dat"), save.ToString());
         File.WriteAllText(Path.Combine(Data, "PlayerPrefs.json"), "{\"IXVIVANRacer/LanguageOverride\":\"English\",\"IXVIVANRacer/BenchmarkResult\":40.0}");

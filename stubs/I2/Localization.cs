@@ -1,6 +1,7 @@
 // Stand-in for I2 Localization (I2.Loc): term lookup in the language file Resources/I2Languages.json
 // ({"Languages":[{"Name":..,"Code":..},..],"Terms":{"term":["text in language 1",..]}}); the current language starts
-// as the first one; a term with no translation gives the term itself.
+// as the first one; a term with no translation gives the term itself. Localize components show a term in their text
+// and follow the language when it changes.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -32,7 +33,9 @@ namespace I2.Loc
 
         static void Select(int index)
         {
-            if (index >= 0) _current = index;
+            if (index < 0) return;
+            _current = index;
+            foreach (var localize in UnityEngine.Object.FindObjectsOfType<Localize>()) localize.OnLocalize();
         }
 
         public static void UpdateSources()
@@ -55,6 +58,15 @@ namespace I2.Loc
                 return texts[_current];
             return term;
         }
+    }
+
+    public class Localize : MonoBehaviour
+    {
+        public string Term;
+
+        void OnEnable() => OnLocalize();
+
+        public void OnLocalize() => GetComponent<TMPro.TMP_Text>().text = LocalizationManager.GetTermTranslation(Term);
     }
 
     [Serializable]
