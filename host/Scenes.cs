@@ -299,6 +299,11 @@ static class Scenes
         Set(Set(Add<InputButton>(driving.transform, "Accelerate"), "_direction", 1f), "_option", 2);
         var raceUI = Add<RaceUI>(canvas);
         Set(raceUI, "_speedometer", Speedometer(raceUI.transform));
+        foreach (var area in new[] { "position", "lap" })
+        {
+            var areaObject = Go(area + "Area", raceUI.transform);
+            Set(Set(raceUI, "_" + area + "Area", areaObject), "_" + area + "Text", Add<TextMeshProUGUI>(areaObject.transform, area + "Text"));
+        }
         var timeTrialUI = Add<TimeTrialUI>(canvas);
         Set(timeTrialUI, "_speedometer", Speedometer(timeTrialUI.transform));
         var goalSelect = Add<TimeTrialGoalSelectUI>(canvas);
@@ -328,6 +333,8 @@ static class Scenes
         Button(pause.transform, "Restart", pause, "RestartRace");
         Set(pause, "_musicToggle", Toggle(pause.transform, "Music", pause, "MusicToggled").GetComponent<Toggle>());
         Set(pause, "_soundEffectsToggle", Toggle(pause.transform, "SoundEffects", pause, "SoundEffectsToggled").GetComponent<Toggle>());
+        Label(pause.transform.Find("Music"), "Music");
+        Label(pause.transform.Find("SoundEffects"), "Sound Effects");
 
         var finished = Add<RaceFinishedUI>(canvas);
         Set(finished, "_restartRaceButton", Button(finished.transform, "Restart", finished, "RestartRaceButton"));

@@ -1,5 +1,6 @@
-// Stand-in for Unity's Physics, Ray, RaycastHit and LayerMask (UnityEngine): the fixed step (rigidbodies move, then
-// OnTriggerEnter for new overlaps with triggers), and ray and sphere casts against colliders by layer mask.
+// Stand-in for Unity's Physics, Ray, RaycastHit and LayerMask (UnityEngine): the fixed step (rigidbodies move, moving
+// solid spheres push each other apart, then OnTriggerEnter for new overlaps with triggers), and ray and sphere casts
+// against colliders by layer mask.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -15,6 +16,10 @@ namespace UnityEngine
             var components = Engine.AllComponents(false).ToList();
             foreach (var body in components.OfType<Rigidbody>()) body.Step(Time.deltaTime);
             var colliders = components.OfType<Collider>().Where(c => c.enabled).ToList();
+            var solids = colliders.OfType<SphereCollider>().Where(c => !c.isTrigger && c.attachedRigidbody is { isKinematic: false }).ToList();
+            for (int i = 0; i < solids.Count; i++)
+                for (int j = i + 1; j < solids.Count; j++)
+                    Push(solids[i], solids[j]);
             var overlaps = new HashSet<(Collider, Collider)>();
             foreach (var collider in colliders)
             {
@@ -30,6 +35,24 @@ namespace UnityEngine
                 }
             }
             _overlaps = overlaps;
+        }
+
+        // Two moving solid spheres that overlap are pushed apart, each by its share of the overlap, and their closing
+        // speed along the line between them is shared out by mass (a plain inelastic contact).
+        static void Push(SphereCollider a, SphereCollider b)
+        {
+            var (bodyA, bodyB) = (a.attachedRigidbody, b.attachedRigidbody);
+            var d = b.WorldCenter - a.WorldCenter;
+            float overlap = a.WorldRadius + b.WorldRadius - d.magnitude;
+            if (bodyA == bodyB || overlap <= 0f) return;
+            var n = d.normalized;
+            float shareA = bodyB.mass / (bodyA.mass + bodyB.mass);
+            bodyA.transform.position -= n * overlap * shareA;
+            bodyB.transform.position += n * overlap * (1f - shareA);
+            float closing = Vector3.Dot(bodyA.velocity - bodyB.velocity, n);
+            if (closing <= 0f) return;
+            bodyA.velocity -= n * closing * shareA;
+            bodyB.velocity += n * closing * (1f - shareA);
         }
 
         public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance, int layerMask) =>

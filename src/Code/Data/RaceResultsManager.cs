@@ -125,7 +125,7 @@ class RaceResultsManager : SingletonBehaviour<RaceResultsManager>, IObservableVa
 	{
 		var raceEventSaveData = GetEventSaveData(raceEventConfig);
 
-		if (lapTime > raceEventSaveData._bestLapTime)
+		if (raceEventSaveData._bestLapTime == 0f || lapTime < raceEventSaveData._bestLapTime)
 		{
 			raceEventSaveData._bestLapTime = lapTime;
 			SingletonBehaviour<SaveSystem>.Instance.Save();
@@ -142,7 +142,7 @@ class RaceResultsManager : SingletonBehaviour<RaceResultsManager>, IObservableVa
 
 		var raceEventConfig = rankAndTimePromise.RaceEventConfig;
 		var raceEventSaveData = GetEventSaveData(raceEventConfig);
-		if (rankAndTimePromise.Time > raceEventSaveData._bestLapTime)
+		if (raceEventSaveData._bestLapTime == 0f || rankAndTimePromise.Time < raceEventSaveData._bestLapTime)
 		{
 			raceEventSaveData._bestLapTime = rankAndTimePromise.Time;
 			SingletonBehaviour<SaveSystem>.Instance.Save();

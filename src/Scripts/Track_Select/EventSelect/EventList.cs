@@ -37,7 +37,7 @@ namespace EventSelect {
 				var buttonContainer = Instantiate(_buttonContainerTemplate, _buttonContainerTemplate.transform.parent);
 				var element = Instantiate(_infoPrefab, buttonContainer.transform);
 				buttonContainer.name = "Button " + config.Name;
-				buttonContainer.GetComponentInChildren<EventInfoButton>().Setup(config);
+				buttonContainer.GetComponentInChildren<EventInfoButton>(true).Setup(config);
 
 				_raceEventButtons[config] = element;
 				element.Setup(config, false);
