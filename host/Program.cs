@@ -32,6 +32,7 @@ static class Program
             if (Engine.QuitRequested || !Commands.Run(line.Trim())) break;
         }
         Commands.Quit();
+        Environment.Exit(0); // as the phone ends the app: its threads (the barcode scanner's) end with it
         return 0;
     }
 

@@ -173,9 +173,7 @@ static class Scenes
         foreach (var (name, method) in new[] { ("Shop", "ShowShop"), ("ArMode", "ShowVehicleInARMode"), ("Customise", "CustomiseVehicle"),
                      ("Race", "SwitchToEventSelectScreen"), ("PhotoMode", "ShareScreenshot"), ("Settings", "ShowSettingsUI"), ("ToyPromo", "ShowToyPromo") })
             Set(garageUI, "_" + char.ToLower(name[0]) + name.Substring(1) + "Button", Button(garageUI.transform, name, garageUI, method).GetComponent<Button>());
-        var logo = Add<VehicleLogoUI>(garageUI.transform, "VehicleLogo");
-        Set(logo, "_vehicleLogo", Go("Logo", logo.transform, typeof(Image), typeof(AspectRatioFitter)).GetComponent<Image>());
-        Set(garageUI, "_vehicleLogoUI", logo);
+        Set(garageUI, "_vehicleLogoUI", Logo(garageUI.transform));
 
         var shopUI = Add<ShopUI>(canvas);
         Set(shop, "_shopUI", shopUI);
@@ -230,6 +228,7 @@ static class Scenes
         Button(photoButtons.transform, "Save", photo, "SaveImage");
         Button(photoButtons.transform, "Share", photo, "Share");
         Set(photo, "_buttons", photoButtons);
+        Set(photo, "_vehicleLogoUI", Logo(photo.transform));
         var arGarage = Add<ARGarage>(canvas, "ARGarage");
         Set(arGarage, "_arManagerPrefab", Resources.Load<GameObject>("Prefabs/ARManager").GetComponent<ARManager>());
         Set(arGarage, "_placeButton", Button(arGarage.transform, "Place", arGarage, "PlaceVehicle").GetComponent<Button>());
@@ -263,6 +262,13 @@ static class Scenes
         foreach (var screen in new Component[] { settings, toyPromo, photo })
             StartsHidden(Get<Animator>(screen, "_animator"));
         StartsHidden(codeEntry.GetComponent<Animator>());
+    }
+
+    static VehicleLogoUI Logo(Transform parent)
+    {
+        var logo = Add<VehicleLogoUI>(parent, "VehicleLogo");
+        Set(logo, "_vehicleLogo", Go("Logo", logo.transform, typeof(Image), typeof(AspectRatioFitter)).GetComponent<Image>());
+        return logo;
     }
 
     static SelectableColorButton ColourButton(Transform parent)

@@ -1,6 +1,6 @@
 // Stand-in for Unity's WebCamTexture (UnityEngine): the device camera. While playing, with the camera permission granted,
-// it shows the image that the user holds up (host: `camera FILE`, a binary PPM), a new frame every frame; otherwise a
-// blank 16x16 frame.
+// it shows the image that the user holds up (host: `camera FILE`, a binary PPM), else a blank frame of the requested size,
+// a new frame every frame; its size is 16x16 until the first frame, then that of the last frame.
 using System.IO;
 using System.Text;
 
@@ -12,9 +12,17 @@ namespace UnityEngine
         static int _imageWidth;
         static int _imageHeight;
 
+        readonly int _requestedWidth;
+        readonly int _requestedHeight;
+        int _width = 16;
+        int _height = 16;
         bool _playing;
 
-        public WebCamTexture(int requestedWidth, int requestedHeight, int requestedFPS) { }
+        public WebCamTexture(int requestedWidth, int requestedHeight, int requestedFPS)
+        {
+            _requestedWidth = requestedWidth;
+            _requestedHeight = requestedHeight;
+        }
 
         // Holds a binary PPM (P6) in front of the camera; null takes it away.
         internal static void Hold(string ppmPath)
@@ -48,16 +56,26 @@ namespace UnityEngine
             _imageHeight = height;
         }
 
-        bool Showing => _playing && _image != null && Stubs.Device.Get("cameraPermission", "ask") == "granted";
+        bool Showing => _playing && Stubs.Device.Get("cameraPermission", "ask") == "granted";
 
         public bool isPlaying => _playing;
         public bool didUpdateThisFrame => Showing;
-        public override int width => Showing ? _imageWidth : 16;
-        public override int height => Showing ? _imageHeight : 16;
+        public override int width => Look()._width;
+        public override int height => Look()._height;
 
         public void Play() => _playing = true;
         public void Stop() => _playing = false;
 
-        public Color32[] GetPixels32() => Showing ? (Color32[])_image.Clone() : new Color32[16 * 16];
+        public Color32[] GetPixels32() => Showing && _image != null ? (Color32[])_image.Clone() : new Color32[width * height];
+
+        WebCamTexture Look()
+        {
+            if (Showing)
+            {
+                _width = _image != null ? _imageWidth : _requestedWidth;
+                _height = _image != null ? _imageHeight : _requestedHeight;
+            }
+            return this;
+        }
     }
 }
