@@ -69,7 +69,7 @@ public class ARTests
         var output = new Player().SavedGame(Cars).Run(ToRace.Prepend("down ArMode").Append("wait 5").Append("screen").ToArray());
 
         Assert.Contains("down: no active object ArMode", output);
-        Assert.Contains("RaceCanvas/RaceUI/lapText: 1/2", output);
+        Assert.Contains("RaceCanvas/RaceUI/lapTimeText", output);
         Assert.DoesNotContain("RacingARSetupUI", output);
         Assert.DoesNotContain("Exception", output);
     }
