@@ -1,4 +1,4 @@
-// The user's commands to the player (see README): waiting, taps, drags, keys, the camera, the console and the screen.
+// The user's commands to the player (see README): waits, taps, drags, keys, the camera, the console, scenes, the screen.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -8,6 +8,7 @@ using Opencoding.CommandHandlerSystem;
 using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
+using UnityEngine.SceneManagement;
 using Pointer = UnityEngine.EventSystems.Pointer;
 
 static class Commands
@@ -63,6 +64,10 @@ static class Commands
                     break;
                 case "console":
                     CommandHandlers.Execute(string.Join(" ", words.Skip(1)));
+                    break;
+                case "scene":
+                    SceneManager.LoadScene(Arg(1));
+                    Frames(1);
                     break;
                 case "screen":
                     PrintScreen();

@@ -1,5 +1,5 @@
 // The game's scenes as its scene files would hold them: "Startup" (with the objects that live across scenes),
-// "Garage", "Main" and one per track of TrackConfigs.
+// "Garage", "Main", one per track of TrackConfigs, and the developers' "AIOptimiser".
 using System.Linq;
 using EventSelect;
 using TMPro;
@@ -19,6 +19,7 @@ static class Scenes
         SceneManager.Register("Main", MainScene);
         foreach (var track in Get<TrackConfig[]>(TrackConfigs.Instance, "_trackConfigs"))
             SceneManager.Register(track.AssetName, Track);
+        SceneManager.Register("AIOptimiser", AIOptimiserScene);
     }
 
     static T Ui<T>(Transform parent, string name = null) where T : Component => Add<T>(parent, name);
@@ -110,6 +111,7 @@ static class Scenes
         StartsHidden(Get<Animator>(messageBox, "_animator"));
         StartsHidden(Get<Animator>(profile, "_anim"), "Showing");
         foreach (var element in profile.GetComponentsInChildren<ProfileUIElement>(true)) Set(element, "_speed", 10000f);
+        foreach (var element in profile.GetComponentsInChildren<ProfileUIElement>(true)) Get<ParticleSystem>(element, "_doobersParticles").gameObject.AddComponent<UnscaledTimeParticleSystem>();
         StartsHidden(Get<Animator>(languageSelector, "_animator"));
         var welcomeAnimator = Get<Animator>(welcome, "_animator");
         foreach (var trigger in new[] { "Show", "ShowBubble", "HideBubble", "Hide" }) Event(welcomeAnimator, trigger, 0.5f, "ActivateCallback");
@@ -146,7 +148,10 @@ static class Scenes
         Go("GarageStartup", null, typeof(GarageStartup));
         Go("GarageVehiclePool", null, typeof(GarageVehiclePool));
         var light = Go("DirectionalLight", null, typeof(Light));
-        Go("GarageMaterialOptimiser", null, typeof(GarageMaterialOptimiser));
+        Material floor = new Material(Shader.Find("Standard")) { name = "Floor" }, walls = new Material(Shader.Find("Standard")) { name = "Walls" };
+        Go("Room", null, typeof(MeshRenderer)).GetComponent<MeshRenderer>().sharedMaterials = new[] { floor, walls };
+        var optimiser = Go("GarageMaterialOptimiser", null, typeof(GarageMaterialOptimiser)).GetComponent<GarageMaterialOptimiser>();
+        Set(Set(optimiser, "_specularMaterials", new[] { floor }), "_diffuseMaterials", new[] { walls });
         Go("Decorations", null, typeof(DisableGameObjectOnLowEndDevices));
         var orbitCamera = Go("OrbitCamera", null, typeof(Camera), typeof(VehicleOrbitCamera)).GetComponent<VehicleOrbitCamera>();
         Set(orbitCamera, "_camera", orbitCamera.GetComponent<Camera>());
@@ -172,7 +177,12 @@ static class Scenes
         Set(garageUI, "_garageInteractionHandler", handler);
         foreach (var (name, method) in new[] { ("Shop", "ShowShop"), ("ArMode", "ShowVehicleInARMode"), ("Customise", "CustomiseVehicle"),
                      ("Race", "SwitchToEventSelectScreen"), ("PhotoMode", "ShareScreenshot"), ("Settings", "ShowSettingsUI"), ("ToyPromo", "ShowToyPromo") })
-            Set(garageUI, "_" + char.ToLower(name[0]) + name.Substring(1) + "Button", Button(garageUI.transform, name, garageUI, method).GetComponent<Button>());
+        {
+            var button = Button(garageUI.transform, name, garageUI, method);
+            Set(garageUI, "_" + char.ToLower(name[0]) + name.Substring(1) + "Button", button.GetComponent<Button>());
+            foreach (var type in new[] { typeof(Animator), typeof(ButtonAnimatorStateSync), typeof(ButtonImageStateSync) }) button.AddComponent(type);
+            Label(button.transform, "GarageUI/" + name).gameObject.AddComponent<ButtonTextStateSync>();
+        }
         var logo = Add<VehicleLogoUI>(garageUI.transform, "VehicleLogo");
         Set(logo, "_vehicleLogo", Go("Logo", logo.transform, typeof(Image), typeof(AspectRatioFitter)).GetComponent<Image>());
         Set(garageUI, "_vehicleLogoUI", logo);
@@ -198,6 +208,7 @@ static class Scenes
         var container = Go("EventButton", eventList.transform, typeof(Image), typeof(Button));
         Add<EventInfoButton>(container.transform, "New");
         Set(eventList, "_buttonContainerTemplate", container);
+        Set(container.AddComponent<DisableChildrenIfOffscreen>(), "_container", (RectTransform)canvas);
         var eventInfoUI = Add<EventInfoUI>(eventSelect.transform, "EventInfo");
         var eventInfo = Add<EventInfo>(eventInfoUI.transform, "Info");
         Button(eventInfo.transform, "Race", eventInfo, "RaceButtonPressed");
@@ -394,5 +405,14 @@ static class Scenes
         Set(track, "_vehicleCameraOffsetForwards", new Vector3(0, 10, -12));
         Set(track, "_vehicleCameraOffsetBackwards", new Vector3(0, 10, -12));
         Wire(SceneRoots());
+    }
+
+    // A developer's scene: a track on its own (no race), where the AI optimiser drives one AI car round the first event.
+    static void AIOptimiserScene()
+    {
+        var optimiser = Go("AIOptimiser", null, typeof(AIOptimiser)).GetComponent<AIOptimiser>();
+        Set(optimiser, "_raceEventConfig", RaceEventConfigs.Instance.Configs[0]);
+        Set(optimiser, "_vehicleName", VehicleConfigs.Instance.ConfigList[0].AssetName);
+        Track();
     }
 }

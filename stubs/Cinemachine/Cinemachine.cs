@@ -1,5 +1,5 @@
-// Stand-in for Cinemachine's camera base types (Cinemachine): the virtual camera base, its state and lens, and the
-// AlmostZero vector extension.
+// Stand-in for Cinemachine's camera base types (Cinemachine): the virtual camera base, whose state is updated each frame
+// as the brain does it, its state and lens, and the AlmostZero vector extension.
 using UnityEngine;
 
 namespace Cinemachine
@@ -10,6 +10,8 @@ namespace Cinemachine
         public abstract Transform LookAt { get; set; }
         public abstract Transform Follow { get; set; }
         public abstract void UpdateCameraState(Vector3 worldUp, float deltaTime);
+
+        void LateUpdate() => UpdateCameraState(Vector3.up, Time.deltaTime);
     }
 
     public struct CameraState
