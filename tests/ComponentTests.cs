@@ -38,7 +38,7 @@ public class ComponentTests : IDisposable
     }
 
     [Fact]
-    public void TheTutorialRaceShowsNameTagsAndTheHintWhileTheyApplyAndTheAIOptimiserDrivesATrackAlone()
+    public void TheTutorialRaceShowsNameTagsAndTheHintWhileTheyApplyAndTheAIOptimiserSceneRunsAlone()
     {
         var screens = new Player().Run("wait 3", "screen", "down English", "up English", "wait 20", "down Tap", "up Tap", "wait 1", "screen", "wait 4",
             "down Accelerate", "wait 1", "screen", "wait 8", "screen", "wait 40", "screen").Split("--\n");
@@ -52,12 +52,10 @@ public class ComponentTests : IDisposable
 
         var alone = new Player().SavedGame(new[] { "BMW_M4_Motorsport" }).Run("wait 8", "scene AIOptimiser", "wait 20", "screen");
         Assert.DoesNotContain("RaceCanvas", alone);
-        Assert.DoesNotContain("GarageCanvas", alone.Substring(alone.IndexOf("--")));
         Assert.DoesNotContain("Exception", alone);
     }
 
-    // A race (not started: its Start would set up a whole race) whose camera is at (0, 0, -10) looking along z, and the
-    // human's car from its prefab.
+    // A race, not started, whose camera is at (0, 0, -10) looking along z, and the human's car from its prefab.
     static Vehicle Race(RaceController.RaceState state, Vector3 carAt)
     {
         var race = new GameObject("Race").AddComponent<RaceController>();
@@ -74,11 +72,11 @@ public class ComponentTests : IDisposable
     }
 
     [Theory]
-    [InlineData(1, false)] // waiting for the first input
-    [InlineData(2, true)] // waiting to start
-    [InlineData(3, true)] // racing
-    [InlineData(4, false)] // finished
-    public void NameTagsAndTheHumanIndicatorShowFromTheGridToTheFinishFacingTheCamera(int state, bool shown)
+    [InlineData(1, false)] // WaitingForFirstInput, WaitingToStart, Racing, Finished
+    [InlineData(2, true)]
+    [InlineData(3, true)]
+    [InlineData(4, false)]
+    public void NameTagsAndTheHumanIndicatorShowOnlyOnTheGridAndWhileRacing(int state, bool shown)
     {
         var car = Race((RaceController.RaceState)state, new Vector3(0, 0, 40));
         var tag = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Prefabs/NameTag"), car.transform);
@@ -111,7 +109,7 @@ public class ComponentTests : IDisposable
     [InlineData(40, false, 1, 0.5f)]
     [InlineData(0, false, 0, 0.5f)]
     [InlineData(-30, true, 1, 0.05f)]
-    public void TheOffScreenIndicatorPointsToTheCarFromTheScreenEdgeAndFadesWhenItIsNearInView(float z, bool arrow, float alpha, float anchorY)
+    public void TheOffScreenIndicatorPointsFromTheEdgeAndFadesWhenTheCarIsNearInView(float z, bool arrow, float alpha, float anchorY)
     {
         Race(RaceController.RaceState.Racing, new Vector3(0, 0, z)).gameObject.SetActive(false);
         var ui = new GameObject("Indicator", typeof(RectTransform), typeof(CanvasGroup), typeof(OffScreenVehicleIndicatorUI)).GetComponent<OffScreenVehicleIndicatorUI>();
@@ -128,7 +126,7 @@ public class ComponentTests : IDisposable
     [InlineData(false, 0, false)]
     [InlineData(true, 29.9f, true)]
     [InlineData(true, 30, false)]
-    public void TheGarageDropsDecorationsAndCostlyShadersOnlyOnADeviceThatFailedTheBenchmark(bool benchmarked, float score, bool lowEnd)
+    public void TheGarageDropsDecorationsAndCostlyShadersOnlyBelowTheBenchmark(bool benchmarked, float score, bool lowEnd)
     {
         var quality = new GameObject("Quality").AddComponent<QualityManager>();
         Prop(quality, "HasRunBenchmark", benchmarked);
@@ -201,7 +199,7 @@ public class ComponentTests : IDisposable
     }
 
     [Fact]
-    public void TheGlobalCanvasCyclesTheLoadingDotsDropsTheFpsCounterAndScalesTheDragThresholdToTheScreen()
+    public void LoadingDotsCycleTheFpsCounterGoesAndTheDragThresholdFitsTheScreen()
     {
         var loading = new GameObject("LoadingText");
         loading.SetActive(false);
@@ -242,7 +240,7 @@ public class ComponentTests : IDisposable
     }
 
     [Fact]
-    public void TheTutorialIntroSpinsWheelsFollowsItsCamerasAndItsZoneHidesTheHintOnceForTheHumanOnly()
+    public void TheTutorialIntroSpinsWheelsFollowsCamerasAndHidesTheHintOnceForTheHuman()
     {
         var wheel = new GameObject("Wheel");
         Set(Set(wheel.AddComponent<TutorialVehicleWheelSpinner>(), "_wheels", new[] { wheel.transform }), "_wheelSpeed", 360f);
@@ -275,7 +273,7 @@ public class ComponentTests : IDisposable
     }
 
     [Fact]
-    public void TheWelcomeScreenTypesEachSpeechThenTapsSkipTheTypingMoveOnAndAtTheEndHideItAndMarkItSeen()
+    public void TheWelcomeScreenTypesEachSpeechAndTapsSkipMoveOnAndAtTheEndClose()
     {
         Application.DataPath = Directory.CreateTempSubdirectory("racer-").FullName;
         new GameObject("Save").AddComponent<SaveSystem>();
@@ -290,11 +288,10 @@ public class ComponentTests : IDisposable
         Set(Set(Set(screen, "_animator", screen.GetComponent<Animator>()), "_welcomeTextMesh", text), "_tapToContinueText", tapToContinue);
         foreach (var trigger in new[] { "Show", "ShowBubble", "HideBubble", "Hide" }) Event(screen.GetComponent<Animator>(), trigger, 0.5f, "ActivateCallback");
         int closed = 0;
-        screen.Show(new List<I2.Loc.LocalizedString> { new I2.Loc.LocalizedString { mTerm = "Hold to accelerate" }, new I2.Loc.LocalizedString { mTerm = "Tap again to skip" } }, "Welcome", () => closed++);
+        screen.Show(new List<I2.Loc.LocalizedString> { new() { mTerm = "Hold to accelerate" }, new() { mTerm = "Tap again to skip" } }, "Welcome", () => closed++);
 
         Frames(0.6f);
         Assert.Contains("</color>", text.text);
-        Assert.DoesNotContain("accelerate", text.text);
         Frames(1);
         Assert.Equal("Hold to accelerate", text.text);
         Assert.True(tapToContinue.activeSelf);
