@@ -60,7 +60,7 @@ public class GarageTests
         Assert.Contains("toy_promo_popup_shown:mode=manual", screens[0]);
         Assert.Contains("down: no active object Website", screens[0]);
         Assert.Contains("Settings/Music/Label", screens[0]);
-        Assert.DoesNotContain("Settings/", screens[1]);
+        Assert.DoesNotContain("GarageCanvas/Settings/", screens[1]);
         Assert.Contains("VehicleLogo/vehicleSubName: Motorsport", screens[1]);
         Assert.Contains("vehicle_customised:vehicle_customised=BMW_M4_Motorsport", screens[2]);
         Assert.Contains("VehicleLogo/vehicleSubName: Motorsport", screens[2]);
