@@ -22,8 +22,6 @@ static class Scenes
         SceneManager.Register("AIOptimiser", AIOptimiserScene);
     }
 
-    static T Ui<T>(Transform parent, string name = null) where T : Component => Add<T>(parent, name);
-
     static GameObject Button(Transform parent, string name, Component target, string method)
     {
         var button = Go(name, parent, typeof(Image), typeof(Button));
@@ -74,7 +72,9 @@ static class Scenes
         var loading = Add<LoadingScreen>(canvas);
         Go("LoadingText", loading.transform, typeof(TextMeshProUGUI), typeof(LoadingText));
         var fader = Add<Fader>(canvas);
-        Set(fader, "_faderImage", fader.gameObject.AddComponent<Image>()).GetComponent<Image>().color = new Color(0, 0, 0, 0);
+        var faderImage = fader.gameObject.AddComponent<Image>();
+        faderImage.color = new Color(0, 0, 0, 0);
+        Set(fader, "_faderImage", faderImage);
         Add<Vignette>(canvas);
         var profile = Add<ProfileUI>(canvas);
         Add<DooberController>(canvas);
@@ -110,8 +110,11 @@ static class Scenes
         Wire(SceneRoots());
         StartsHidden(Get<Animator>(messageBox, "_animator"));
         StartsHidden(Get<Animator>(profile, "_anim"), "Showing");
-        foreach (var element in profile.GetComponentsInChildren<ProfileUIElement>(true)) Set(element, "_speed", 10000f);
-        foreach (var element in profile.GetComponentsInChildren<ProfileUIElement>(true)) Get<ParticleSystem>(element, "_doobersParticles").gameObject.AddComponent<UnscaledTimeParticleSystem>();
+        foreach (var element in profile.GetComponentsInChildren<ProfileUIElement>(true))
+        {
+            Set(element, "_speed", 10000f);
+            Get<ParticleSystem>(element, "_doobersParticles").gameObject.AddComponent<UnscaledTimeParticleSystem>();
+        }
         StartsHidden(Get<Animator>(languageSelector, "_animator"));
         var welcomeAnimator = Get<Animator>(welcome, "_animator");
         foreach (var trigger in new[] { "Show", "ShowBubble", "HideBubble", "Hide" }) Event(welcomeAnimator, trigger, 0.5f, "ActivateCallback");
