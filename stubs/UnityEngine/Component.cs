@@ -36,7 +36,7 @@ namespace UnityEngine
             {
                 if (m_Enabled == value) return;
                 m_Enabled = value;
-                if (_gameObject != null && _gameObject.activeInHierarchy && !Engine.Deferred(_gameObject)) Engine.UpdateEnabled(this);
+                if (_gameObject != null && _gameObject.activeInHierarchy && !Engine.Suspended) Engine.UpdateEnabled(this);
             }
         }
 

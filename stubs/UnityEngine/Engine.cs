@@ -24,7 +24,7 @@ namespace UnityEngine
         public static event Action OnUpdate;
         public static bool QuitRequested;
 
-        internal static bool Deferred(GameObject go) => _suspended > 0;
+        internal static bool Suspended => _suspended > 0;
 
         public static void Step()
         {

@@ -62,7 +62,7 @@ namespace UnityEngine
             var component = (Component)Activator.CreateInstance(type, true);
             component._gameObject = this;
             _components.Add(component);
-            if (activeInHierarchy && !Engine.Deferred(this)) Engine.Awaken(component);
+            if (activeInHierarchy && !Engine.Suspended) Engine.Awaken(component);
             return component;
         }
 

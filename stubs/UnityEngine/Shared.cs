@@ -1,5 +1,4 @@
-// Stand-in for Unity's Screen and skeletons of engine types that several stand-ins share (UnityEngine); each is
-// completed in its own file.
+// Stand-in for Unity's Screen, SleepTimeout, Sprite (a blank 100x100 picture) and AudioClip (UnityEngine).
 namespace UnityEngine
 {
     public static class Screen
@@ -15,16 +14,10 @@ namespace UnityEngine
         public const int NeverSleep = -1;
     }
 
-    public partial class Sprite : Object
+    public class Sprite : Object
     {
         public Rect rect => new Rect(0, 0, 100, 100);
     }
 
-    public partial class Texture : Object { }
-    public partial class Texture2D : Texture { }
-    public partial class Material : Object { }
-    public partial class AudioClip : Object { }
-    public partial class Camera : Behaviour { }
-    public partial class Collider : Component { }
-    public partial class Rigidbody : Component { }
+    public class AudioClip : Object { }
 }
