@@ -91,7 +91,7 @@ static class Prefabs
         var playerVehicle = VehicleConfigs.Instance.GetVehicleConfig(tutorial.TutorialVehicleAssetName);
         Set(intro, "_highQualityPlayerVehicle", Loader(root.transform, playerVehicle.AssetName, playerVehicle.DefaultExteriorColorName, VehicleConfig.PrefabType.Tutorial).gameObject);
         var text = Go("TutorialText", root.transform, typeof(RectTransform), typeof(Animator));
-        Add<TextMeshProUGUI>(text.transform, "Text").text = I2.Loc.LocalizationManager.GetTermTranslation("Hold to accelerate");
+        Go("Text", text.transform, typeof(TextMeshProUGUI), typeof(I2.Loc.Localize)).GetComponent<I2.Loc.Localize>().Term = "Hold to accelerate";
         Set(intro, "_tutorialText", text);
         var zone = Go("HideText", root.transform, typeof(BoxCollider), typeof(TutorialTextDisabler));
         zone.transform.position = new Vector3(60, 0, 0);

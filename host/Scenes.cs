@@ -303,9 +303,12 @@ static class Scenes
     static ARTipsFading Tips(Transform parent)
     {
         var tips = Add<ARTipsFading>(parent, "Tips");
-        Set(tips, "_tips", Enumerable.Range(0, 4).Select(i => Go("Tip" + i, tips.transform, typeof(CanvasGroup), typeof(TextMeshProUGUI)).GetComponent<CanvasGroup>()).ToArray());
-        foreach (var tip in tips.GetComponentsInChildren<TextMeshProUGUI>(true))
-            tip.text = I2.Loc.LocalizationManager.GetTermTranslation("AR Tips/" + (ARManager.ScanningState)tip.transform.GetSiblingIndex());
+        Set(tips, "_tips", Enumerable.Range(0, 4).Select(i =>
+        {
+            var tip = Go("Tip" + i, tips.transform, typeof(CanvasGroup), typeof(TextMeshProUGUI), typeof(I2.Loc.Localize));
+            tip.GetComponent<I2.Loc.Localize>().Term = "AR Tips/" + (ARManager.ScanningState)i;
+            return tip.GetComponent<CanvasGroup>();
+        }).ToArray());
         return tips;
     }
 
