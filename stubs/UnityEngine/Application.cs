@@ -8,7 +8,7 @@ namespace UnityEngine
 {
     public static class Application
     {
-        static string _dataPath = Path.Combine(Path.GetTempPath(), "racer-data");
+        static string _dataPath = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "racer-data")).FullName;
 
         internal static string DataPath
         {
