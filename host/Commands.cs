@@ -142,8 +142,8 @@ static class Commands
     static GameObject Find(string name)
     {
         var all = Engine.AllComponents(false);
-        return all.OfType<Transform>().Select(t => t.gameObject).FirstOrDefault(go => go.name == name || Path(go.transform).EndsWith("/" + name))
-               ?? all.OfType<TMP_Text>().FirstOrDefault(text => text.text == name)?.gameObject
+        return all.OfType<Transform>().Select(t => t.gameObject).FirstOrDefault(go => (go.name == name || Path(go.transform).EndsWith("/" + name)) && Shown(go.transform))
+               ?? all.OfType<TMP_Text>().FirstOrDefault(text => text.text == name && Shown(text.transform))?.gameObject
                ?? throw new InvalidOperationException("no active object " + name);
     }
 
@@ -181,7 +181,8 @@ static class Commands
         Console.WriteLine("--");
     }
 
-    // What an animator has faded away (its Visible or Showing parameter set false) or a canvas group hides isn't on screen.
+    // What an animator has faded away (its Visible or Showing parameter set false, or <Part>Visible for its child <Part>)
+    // or a canvas group hides isn't on screen, nor can it be tapped.
     static bool Shown(Transform t)
     {
         for (; t != null; t = t.parent)
@@ -190,6 +191,8 @@ static class Commands
             if (group != null && group.alpha < 0.01f) return false;
             var animator = t.GetComponent<Animator>();
             if (animator != null && (animator.IsHidden("Visible") || animator.IsHidden("Showing"))) return false;
+            var screen = t.parent == null ? null : t.parent.GetComponent<Animator>();
+            if (screen != null && screen.IsHidden(t.name + "Visible")) return false;
         }
         return true;
     }

@@ -46,6 +46,17 @@ static class Scenes
         return label;
     }
 
+    // A part of a screen that the screen's animator shows and hides by the part's name (<Part>Visible).
+    static Transform Part(Component screen, string name) => screen.transform.Find(name) ?? Go(name, screen.transform).transform;
+
+    // An area that the game switches on and off, with the texts that show in it.
+    static void Area(Component screen, string area, params string[] texts)
+    {
+        var areaObject = Go(area.TrimStart('_'), screen.transform);
+        Set(screen, area, areaObject);
+        foreach (var text in texts) Set(screen, text, Add<TextMeshProUGUI>(areaObject.transform, text.TrimStart('_')));
+    }
+
     static GameObject[] SceneRoots() => Engine._roots.Where(root => !root._dontDestroyOnLoad).ToArray();
 
     static LanguageListUI LanguageList(Transform parent)
@@ -147,6 +158,16 @@ static class Scenes
         return point;
     }
 
+    static VehicleOrbitCamera OrbitCamera(Transform parent)
+    {
+        var orbitCamera = Go("OrbitCamera", parent, typeof(Camera), typeof(VehicleOrbitCamera)).GetComponent<VehicleOrbitCamera>();
+        Set(orbitCamera, "_camera", orbitCamera.GetComponent<Camera>());
+        Set(orbitCamera, "_maximumHorizontalSpeed", 0.01f);
+        Set(orbitCamera, "_smoothing", 5f);
+        Set(orbitCamera, "_transitionTimeBetweenVehicles", 1f);
+        return Set(orbitCamera, "_initialVerticalRotation", 10f);
+    }
+
     static void Garage()
     {
         Go("GarageStartup", null, typeof(GarageStartup));
@@ -157,14 +178,8 @@ static class Scenes
         var optimiser = Go("GarageMaterialOptimiser", null, typeof(GarageMaterialOptimiser)).GetComponent<GarageMaterialOptimiser>();
         Set(Set(optimiser, "_specularMaterials", new[] { floor }), "_diffuseMaterials", new[] { walls });
         Go("Decorations", null, typeof(DisableGameObjectOnLowEndDevices));
-        var orbitCamera = Go("OrbitCamera", null, typeof(Camera), typeof(VehicleOrbitCamera)).GetComponent<VehicleOrbitCamera>();
-        Set(orbitCamera, "_camera", orbitCamera.GetComponent<Camera>());
-        Set(orbitCamera, "_maximumHorizontalSpeed", 0.01f);
-        Set(orbitCamera, "_smoothing", 5f);
-        Set(orbitCamera, "_transitionTimeBetweenVehicles", 1f);
-        Set(orbitCamera, "_initialVerticalRotation", 10f);
-
         var controller = Go("Garage", null, typeof(GarageController)).GetComponent<GarageController>();
+        Set(controller, "_vehicleOrbitCamera", OrbitCamera(null));
         var spawnPoints = Enumerable.Range(0, 6).Select(i => SpawnPoint(controller.transform, "SpawnPoint" + (i + 1), new Vector3(i * 12, 0, 0))).ToArray();
         Set(controller, "_spawnPoints", spawnPoints);
         Set(controller, "_directionalLight", light.GetComponent<Light>());
@@ -174,7 +189,7 @@ static class Scenes
         Set(controller, "_introCameraDirector", introDirector);
         var shop = Go("Shop", null, typeof(ShopController)).GetComponent<ShopController>();
         Set(shop, "_spawnPoints", Enumerable.Range(0, 6).Select(i => SpawnPoint(shop.transform, "ShopSpawnPoint" + (i + 1), new Vector3(i * 12, 0, 40))).ToArray());
-        shop.gameObject.SetActive(false);
+        Set(shop, "_vehicleOrbitCamera", OrbitCamera(shop.transform));
 
         var canvas = Canvas("GarageCanvas").transform;
         var garageUI = Add<GarageUI>(canvas);
@@ -182,10 +197,11 @@ static class Scenes
         foreach (var rect in new[] { garageUI.transform, handler.transform }.Cast<RectTransform>())
             (rect.anchorMin, rect.anchorMax, rect.sizeDelta) = (Vector2.zero, Vector2.one, Vector2.zero);
         Set(garageUI, "_garageInteractionHandler", handler);
-        foreach (var (name, method) in new[] { ("Shop", "ShowShop"), ("ArMode", "ShowVehicleInARMode"), ("Customise", "CustomiseVehicle"),
-                     ("Race", "SwitchToEventSelectScreen"), ("PhotoMode", "ShareScreenshot"), ("Settings", "ShowSettingsUI"), ("ToyPromo", "ShowToyPromo") })
+        foreach (var (part, name, method) in new[] { ("BottomBar", "Shop", "ShowShop"), ("BottomBar", "ArMode", "ShowVehicleInARMode"),
+                     ("BottomBar", "Customise", "CustomiseVehicle"), ("BottomBar", "Race", "SwitchToEventSelectScreen"), ("PhotoModeButton", "PhotoMode", "ShareScreenshot"),
+                     ("TopBar", "Settings", "ShowSettingsUI"), ("TopBar", "ToyPromo", "ShowToyPromo") })
         {
-            var button = Button(garageUI.transform, name, garageUI, method);
+            var button = Button(Part(garageUI, part), name, garageUI, method);
             Set(garageUI, "_" + char.ToLower(name[0]) + name.Substring(1) + "Button", button.GetComponent<Button>());
             foreach (var type in new[] { typeof(Animator), typeof(ButtonAnimatorStateSync), typeof(ButtonImageStateSync) }) button.AddComponent(type);
             Label(button.transform, "GarageUI/" + name).gameObject.AddComponent<ButtonTextStateSync>();
@@ -200,11 +216,11 @@ static class Scenes
         OnClick(vehicleButton.gameObject, vehicleButton, "ButtonPressed");
         Set(list, "_vehicleButtonTemplate", vehicleButton);
         Set(shopUI, "_garageVehicleListUI", list);
-        var buy = Button(shopUI.transform, "Buy", shopUI, "BuyButtonPressed");
+        var buy = Button(Part(shopUI, "VehicleUI"), "Buy", shopUI, "BuyButtonPressed");
         Set(shopUI, "_buyButton", buy.GetComponent<Button>());
         Set(shopUI, "_buyButtonText", Add<TextMeshProUGUI>(buy.transform, "Text"));
-        Button(shopUI.transform, "Scan", shopUI, "ScanButtonPressed");
-        var stats = Add<VehicleStatsUI>(shopUI.transform, "Stats");
+        Button(Part(shopUI, "VehicleUI"), "Scan", shopUI, "ScanButtonPressed");
+        var stats = Add<VehicleStatsUI>(Part(shopUI, "VehicleUI"), "Stats");
         Set(stats, "_vehicleStatsRowPrototype", Add<VehicleStatsRow>(stats.transform, "Stat"));
 
         var eventSelect = Add<EventSelectUI>(canvas, "EventSelect");
@@ -333,11 +349,9 @@ static class Scenes
         var raceUI = Add<RaceUI>(canvas);
         Set(raceUI, "_speedometer", Speedometer(raceUI.transform));
         foreach (var area in new[] { "position", "lap" })
-        {
-            var areaObject = Go(area + "Area", raceUI.transform);
-            Set(Set(raceUI, "_" + area + "Area", areaObject), "_" + area + "Text", Add<TextMeshProUGUI>(areaObject.transform, area + "Text"));
-        }
+            Area(raceUI, "_" + area + "Area", "_" + area + "Text");
         var timeTrialUI = Add<TimeTrialUI>(canvas);
+        Area(timeTrialUI, "_goalArea", "_goalLapTimeText", "_goalNameText");
         Set(timeTrialUI, "_speedometer", Speedometer(timeTrialUI.transform));
         var goalSelect = Add<TimeTrialGoalSelectUI>(canvas);
         var goalButton = Add<TimeTrialGoalButton>(goalSelect.transform, "Goal");
@@ -352,14 +366,14 @@ static class Scenes
         var arSetup = Add<RacingARSetupUI>(canvas);
         var place = Go("PlaceButtons", arSetup.transform, typeof(CanvasGroup));
         Set(arSetup, "_PlaceButtons", place.GetComponent<CanvasGroup>());
-        Set(arSetup, "_smallerButton", Button(place.transform, "Smaller", arSetup, "IncreaseScale").GetComponent<Button>());
-        Set(arSetup, "_largerButton", Button(place.transform, "Larger", arSetup, "DecreaseScale").GetComponent<Button>());
+        Set(arSetup, "_smallerButton", Button(Part(arSetup, "Buttons"), "Smaller", arSetup, "IncreaseScale").GetComponent<Button>());
+        Set(arSetup, "_largerButton", Button(Part(arSetup, "Buttons"), "Larger", arSetup, "DecreaseScale").GetComponent<Button>());
         Button(place.transform, "Place", arSetup, "PlaceTrack");
         var placed = Go("PlacedButtons", arSetup.transform, typeof(CanvasGroup));
         Set(arSetup, "_PlacedButtons", placed.GetComponent<CanvasGroup>());
         Set(arSetup, "_startRaceButton", Button(placed.transform, "StartRace", arSetup, "StartRace").GetComponent<Button>());
         Button(placed.transform, "Rescan", arSetup, "Rescan");
-        Set(arSetup, "_tips", Tips(arSetup.transform));
+        Set(arSetup, "_tips", Tips(Part(arSetup, "Instructions")));
 
         var pause = Add<PauseUI>(canvas);
         Set(pause, "_returnToGarageButton", Button(pause.transform, "Exit", pause, "ExitToGarage"));
@@ -370,6 +384,8 @@ static class Scenes
             Label(pause.transform.Find(name), "Settings/" + name);
 
         var finished = Add<RaceFinishedUI>(canvas);
+        Area(finished, "_positionArea", "_positionText");
+        Area(finished, "_timeTrialGoalAchievedArea", "_timeTrialGoalAchievedTime", "_timeTrialGoalAchievedName");
         Set(finished, "_restartRaceButton", Button(finished.transform, "Restart", finished, "RestartRaceButton"));
         Button(finished.transform, "Quit", finished, "QuitButton");
         var results = Add<RaceResultsUI>(finished.transform, "Results");

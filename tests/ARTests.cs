@@ -54,10 +54,10 @@ public class ARTests
         var screens = output.Split("--\n");
         Assert.Contains("GarageUI/VehicleLogo/vehicleSubName", screens[0]);
         Assert.DoesNotContain("RaceCanvas", screens[0]);
-        Assert.Contains("RacingARSetupUI/Tips/Tip2: Move your phone to choose the spot, then tap Place.", screens[1]);
-        Assert.Contains("RacingARSetupUI/Tips/Tip3: Placed! Tap Rescan to move it.", screens[2]);
-        Assert.Contains("RacingARSetupUI/Tips/Tip2", screens[3]);
-        Assert.Contains("RaceFinishedUI/positionText", screens[4]);
+        Assert.Contains("RacingARSetupUI/Instructions/Tips/Tip2: Move your phone to choose the spot, then tap Place.", screens[1]);
+        Assert.Contains("RacingARSetupUI/Instructions/Tips/Tip3: Placed! Tap Rescan to move it.", screens[2]);
+        Assert.Contains("RacingARSetupUI/Instructions/Tips/Tip2", screens[3]);
+        Assert.Contains("RaceFinishedUI/positionArea/positionText", screens[4]);
         Assert.Equal(1, output.Split("no active object").Length - 1);
         Assert.Contains("point: no active object OffScreenVehicleIndicator", output);
         Assert.DoesNotContain("Exception", output);

@@ -38,7 +38,7 @@ public class ConsoleTests
 
         Assert.Contains("Recorder/recordButtonText: Stop", output);
         Assert.True(new FileInfo(Path.Combine(player.Data, "GhostRecordings", "Tutorial", "gold.bytes")).Length > 0);
-        Assert.Contains("RaceFinishedUI/positionText: 2nd", output);
+        Assert.Contains("RaceFinishedUI/positionArea/positionText: 2nd", output);
         Assert.DoesNotContain("Exception", output);
     }
 }

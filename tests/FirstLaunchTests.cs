@@ -7,7 +7,7 @@ public class FirstLaunchTests
     public void FirstLaunchPlaysTheTutorialAndBuysAVehicleThenTheGarageOpensStraightAway()
     {
         var player = new Player();
-        var commands = Player.Tutorial.ToList();
+        var commands = Player.Tutorial.Concat(Player.PhotoThenCustomise).ToList();
         commands.Insert(1, "screen");
         commands.Insert(commands.IndexOf("down Tap"), "screen");
         commands.Insert(commands.IndexOf("down Quit"), "screen");
@@ -18,7 +18,7 @@ public class FirstLaunchTests
         Assert.Contains("Language(Clone)/buttonText: Français", output);
         Assert.Contains("benchmark_result", output);
         Assert.Contains("InGameTutorialUI/message: Welcome!", output);
-        Assert.Contains("RaceFinishedUI/positionText:", output);
+        Assert.Contains("RaceFinishedUI/positionArea/positionText:", output);
         Assert.DoesNotContain("PrizeArea", output);
         Assert.Contains("currencyUIElement/valueText: 6,000", output);
         Assert.DoesNotContain("Exception", output);
@@ -27,6 +27,7 @@ public class FirstLaunchTests
         Assert.Equal(6000 - 5000, (int)save["_currencyManagerSaveData"]["_currencyAmount"]);
         Assert.Contains("Startup", save["_tutorialManagerSaveData"]["_seenTutorials"].Select(t => (string)t));
         Assert.Equal(40, (float)player.Prefs["IXVIVANRacer/BenchmarkResult"]);
+        player.AssertPhotoAndColourOf(output, "BMW_M4_Motorsport", "BMW M4 Motorsport");
 
         var second = player.Run("wait 10", "screen");
         Assert.DoesNotContain("tutorial_race_started", second);

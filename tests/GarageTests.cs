@@ -12,7 +12,7 @@ public class GarageTests
     {
         var player = new Player().SavedGame(TwoCars, 1234, toyPromoSeen: false);
         var output = player.Run("wait 8", "screen", "down Website", "up Website", "wait 1", "down Background", "up Background", "wait 1", "screen",
-            "down Background", "up Background", "drag Background -300 0", "wait 2", "point SpawnPoint2/Activator", "down Background", "up Background",
+            "down Race", "up Race", "down Background", "up Background", "drag Background -300 0", "wait 2", "point SpawnPoint2/Activator", "down Background", "up Background",
             "wait 0.5", "screen", "wait 2", "screen");
         var screens = output.Split("--\n");
 
@@ -21,6 +21,9 @@ public class GarageTests
         Assert.Contains("VehicleLogo/vehicleSubName: Motorsport", screens[0]);
         Assert.Contains("OpenURL https://www.example.com/en/collect", screens[1]);
         Assert.DoesNotContain("currencyUIElement", screens[1]);
+        Assert.DoesNotContain("Bar/", screens[1]);
+        Assert.Contains("GarageUI/PhotoModeButton/PhotoMode/Label: Photo", screens[1]);
+        Assert.Contains("down: no active object Race", screens[2]);
         Assert.Contains("vehicle_selected_in_garage:vehicle=2", screens[2]);
         Assert.DoesNotContain("vehicleSubName", screens[2]);
         Assert.Contains("VehicleLogo/vehicleSubName: M\n", screens[3]);

@@ -3,7 +3,9 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using Newtonsoft.Json.Linq;
+using Xunit;
 
 // Starts the built player (host) as its own process on a fresh data folder, feeds it commands, and hands back what it
 // printed and what it saved.
@@ -19,6 +21,22 @@ sealed class Player
         "wait 5", "down Shop", "up Shop", "wait 3", "down Buy", "up Buy", "wait 1", "down Primary", "up Primary", "wait 5",
         "call InGameTutorialUI.ScreenTapped", "wait 3",
     };
+
+    // In the garage: Photo, back, Customise, another colour, back.
+    public static readonly string[] PhotoThenCustomise =
+    {
+        "wait 2", "down PhotoMode", "up PhotoMode", "wait 2", "screen", "key Escape", "wait 2", "down Customise", "up Customise", "wait 2",
+        "drag ColourPicker 20 0", "wait 2", "key Escape", "wait 2",
+    };
+
+    // What PhotoThenCustomise shows when the garage's camera is on this vehicle: its photo, and its new colour kept.
+    public void AssertPhotoAndColourOf(string output, string vehicle, string fullName)
+    {
+        Assert.Contains("PhotoCapture/marketingText: My " + fullName, output);
+        var colour = Regex.Match(output, "vehicle_customised=" + vehicle + ":colour_name=(\\w+)").Groups[1].Value;
+        Assert.Equal(colour, (string)Save["_vehicleManagerSaveData"]["_vehicleSaveData"].Single(v => (string)v["_vehicleName"] == vehicle)["_exteriorColor"]);
+        Assert.DoesNotContain("Exception", output);
+    }
 
     // A game saved after the tutorial, with these vehicles, coins and race points (per event), in English.
     public Player SavedGame(string[] vehicles, int currency = 0, string points = "", bool toyPromoSeen = true)

@@ -39,7 +39,7 @@ public class RaceTests
         Assert.Matches(@"positionArea/positionText: \d/4", screens[1]);
         Assert.Contains("lapArea/lapText: 1/2", screens[1]);
         Assert.Equal(3, Regex.Matches(screens[1], "NameTag").Count);
-        int place = int.Parse(Regex.Match(screens[2], @"RaceFinishedUI/positionText: (\d)").Groups[1].Value);
+        int place = int.Parse(Regex.Match(screens[2], @"RaceFinishedUI/positionArea/positionText: (\d)").Groups[1].Value);
         var lap = Regex.Match(screens[2], @"RaceFinishedUI/timeText: (\S+)").Groups[1].Value;
         Assert.Equal(4, Regex.Matches(screens[2], @"Row\(Clone\)/pointsText").Count);
         Assert.Contains($"Row(Clone)/playerNameText: You", screens[2]);

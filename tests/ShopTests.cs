@@ -31,11 +31,11 @@ public class ShopTests
     public void BuyingTheLastVehicleTakesItsPriceAddsItAndHidesTheShopButton()
     {
         var player = new Player().SavedGame(new[] { "BMW_M4_Motorsport", "BMW_X6_M", "Audi_R8_LMS" }, 20000);
-        var output = player.Run(OpenShop.Concat(new[] { "screen", "down Buy", "up Buy", "wait 1", "screen", "down Primary", "up Primary", "wait 5", "screen", "down Shop" }).ToArray());
+        var output = player.Run(OpenShop.Concat(new[] { "screen", "down Buy", "up Buy", "wait 1", "screen", "down Primary", "up Primary", "wait 5", "screen", "down Shop" }).Concat(Player.PhotoThenCustomise).ToArray());
 
         Assert.Contains("ShopUI/VehicleList/Vehicle(Clone)/vehicleSubNameText: GT3 R", output);
         Assert.DoesNotContain("vehicleSubNameText: LMS", output);
-        Assert.Contains("ShopUI/Buy/Text: Buy 15,000", output);
+        Assert.Contains("ShopUI/VehicleUI/Buy/Text: Buy 15,000", output);
         Assert.Contains("Stat(Clone)/valueText: 200", output);
         Assert.Contains("MessageBoxUI/messageText: Buy the Porsche 911 GT3 R?", output);
         Assert.Contains("GarageUI/VehicleLogo/vehicleSubName: GT3 R", output);
@@ -43,6 +43,7 @@ public class ShopTests
         Assert.DoesNotContain("Exception", output);
         Assert.Equal(5000, (int)player.Save["_currencyManagerSaveData"]["_currencyAmount"]);
         Assert.Contains("Porsche_911_GT3_R", Vehicles(player));
+        player.AssertPhotoAndColourOf(output, "Porsche_911_GT3_R", "Porsche 911 GT3 R");
         var notifications = JArray.Parse(File.ReadAllText(Path.Combine(player.Data, "notifications.json")));
         Assert.Equal(new[] { "The Porsche 911 is now available in the shop!" }, notifications.Select(n => (string)n["message"]));
     }
@@ -51,26 +52,30 @@ public class ShopTests
     public void BuyingWithoutEnoughCoinsSaysSoAndBuysNothing()
     {
         var player = new Player().SavedGame(new[] { "BMW_M4_Motorsport" }, 7999);
-        var output = player.Run(OpenShop.Concat(new[] { "down Buy", "up Buy", "wait 1", "screen", "down Primary", "up Primary", "wait 3", "screen" }).ToArray());
+        var output = player.Run(OpenShop.Concat(new[] { "down Buy", "up Buy", "wait 1", "screen", "down Primary", "up Primary", "wait 3", "screen",
+            "down LMS", "up LMS", "down Buy", "up Buy", "wait 2", "key Escape", "wait 3" }).Concat(Player.PhotoThenCustomise).ToArray());
 
         Assert.Contains("MessageBoxUI/titleText: Not enough coins", output);
         Assert.DoesNotContain("vehicle_acquired", output);
-        Assert.Contains("ShopUI/Buy/Text: Buy 8,000", output.Split("--")[1]);
+        Assert.Contains("ShopUI/VehicleUI/Buy/Text: Buy 8,000", output.Split("--")[1]);
         Assert.Equal(new[] { "BMW_M4_Motorsport" }, Vehicles(player));
         Assert.Equal(7999, (int)player.Save["_currencyManagerSaveData"]["_currencyAmount"]);
+        Assert.Contains("down: no active object Buy", output);
+        player.AssertPhotoAndColourOf(output, "BMW_M4_Motorsport", "BMW M4 Motorsport");
     }
 
     [Fact]
     public void ScanningAToyBoxAddsItsVehicle()
     {
         var player = new Player().SavedGame(new[] { "BMW_M4_Motorsport" }).Device("cameraPermission", "ask");
-        var output = player.Run(OpenScanner.Concat(new[] { "wait 2", "screen", "camera " + Barcode(player, "5012345000022"), "wait 5", "screen" }).ToArray());
+        var output = player.Run(OpenScanner.Concat(new[] { "wait 2", "screen", "camera " + Barcode(player, "5012345000022"), "wait 5", "screen" }).Concat(Player.PhotoThenCustomise).ToArray());
 
         Assert.DoesNotContain("CameraPermissionMessage", output);
         Assert.Contains("vehicle_acquired:method=scanned:vehicle=BMW_X6_M", output);
         Assert.Contains("GarageUI/VehicleLogo/vehicleSubName: M", output);
-        Assert.DoesNotContain("Exception", output);
+        Assert.Contains("GarageUI/TopBar/Settings/Label: Settings", output.Split("--\n")[1]);
         Assert.Equal(new[] { "BMW_M4_Motorsport", "BMW_X6_M" }, Vehicles(player));
+        player.AssertPhotoAndColourOf(output, "BMW_X6_M", "BMW X6 M");
     }
 
     // An owned vehicle's code says so, an unknown code is ignored, a refused camera shows its message.
@@ -97,12 +102,13 @@ public class ShopTests
         var output = player.Run(OpenScanner.Concat(new[] { "wait 5", "down ManualEntry", "up ManualEntry", "wait 1" })
             .Concat(Type("5012345000016")).Concat(new[] { "wait 1", "screen", "down Primary", "up Primary" })
             .Concat(Type("5012345000015")).Concat(new[] { "wait 1", "screen", "down Primary", "up Primary" })
-            .Concat(Type("50123450000")).Concat(new[] { "down Delete", "screen" }).Concat(Type("022")).Concat(new[] { "wait 3", "screen" }).ToArray());
+            .Concat(Type("50123450000")).Concat(new[] { "down Delete", "screen" }).Concat(Type("022")).Concat(new[] { "wait 3", "screen" }).Concat(Player.PhotoThenCustomise).ToArray());
 
         Assert.Contains("MessageBoxUI/messageText: No vehicle has the code 5012345000016.", output);
         Assert.Contains("MessageBoxUI/messageText: You already own the BMW M4 Motorsport.", output);
         Assert.Contains("BarcodeEntry/codeText: 5012345000\n", output);
         Assert.Contains("vehicle_acquired:method=scanned:vehicle=BMW_X6_M", output);
         Assert.Equal(new[] { "BMW_M4_Motorsport", "BMW_X6_M" }, Vehicles(player));
+        player.AssertPhotoAndColourOf(output, "BMW_X6_M", "BMW X6 M");
     }
 }

@@ -23,16 +23,22 @@ public class TimeTrialTests
     {
         var player = Player();
         var output = player.Run(ToGoals("screen", "down Gold", "up Gold", Ghost, "down Accelerate", "wait 6", "up Accelerate", "wait 1",
-            "down Accelerate", "wait 9.5", "screen", Ghost, "wait 20", "screen"));
+            "down Accelerate", "wait 9.5", "screen", Ghost, "wait 20", "screen", "down RaceFinishedUI/Restart", "up RaceFinishedUI/Restart", "wait 1",
+            "down Bronze", "up Bronze", "down Accelerate", "wait 3", "up Accelerate", "wait 6", "down Accelerate", "wait 11.5", "screen", "wait 20", "screen"));
+        var screens = output.Split("--\n");
 
         foreach (var goal in new[] { "goalName: Bronze", "targetTime: 0:15.999", "targetTime: 0:14.483", "goalName: Gold", "targetTime: 0:12.249", "goalName: No goal" })
             Assert.Contains("TimeTrialGoalSelectUI/Goal(Clone)/" + goal, output);
-        Assert.Contains("TimeTrialUI/goalNameText: Silver", output);
-        Assert.Contains("TimeTrialUI/goalLapTimeText: 0:14.483", output);
+        Assert.Contains("TimeTrialUI/goalArea/goalNameText: Silver", output);
+        Assert.Contains("TimeTrialUI/goalArea/goalLapTimeText: 0:14.483", output);
         Assert.Single(output.Split('\n'), line => line.StartsWith(NoGhost));
         Assert.Contains("RaceFinishedUI/timeText: 0:14.233", output);
-        Assert.Contains("RaceFinishedUI/timeTrialGoalAchievedName: Silver", output);
+        Assert.Contains("RaceFinishedUI/timeTrialGoalAchievedArea/timeTrialGoalAchievedName: Silver", output);
         Assert.Contains("currencyUIElement/valueText: 1,500", output);
+        Assert.DoesNotContain("goalNameText", screens[3]);
+        Assert.Contains("TimeTrialUI/lapTimeText: 0:16.", screens[3]);
+        Assert.Contains("RaceFinishedUI/timeText: 0:17.", screens[4]);
+        Assert.DoesNotContain("timeTrialGoalAchieved", screens[4]);
         Assert.DoesNotContain("Exception", output);
         var save = player.Save;
         Assert.Equal(1500, (int)save["_currencyManagerSaveData"]["_currencyAmount"]);
@@ -55,7 +61,7 @@ public class TimeTrialTests
         var lines = output.Split('\n');
         Assert.Single(lines, line => line.StartsWith(NoGhost));
         Assert.True(Array.FindIndex(lines, line => line.StartsWith(NoGhost)) > Array.FindIndex(lines, line => line.StartsWith("--")));
-        Assert.Contains("RaceFinishedUI/timeTrialGoalAchievedName: Gold", output);
+        Assert.Contains("RaceFinishedUI/timeTrialGoalAchievedArea/timeTrialGoalAchievedName: Gold", output);
         Assert.DoesNotContain("Exception", output);
     }
 

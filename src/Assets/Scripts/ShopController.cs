@@ -69,6 +69,10 @@ internal class ShopController : MonoBehaviour
     {
         SingletonBehaviour<BarcodeScannerUI>.Instance.Show((VehicleConfig vehicleConfig) => 
         {
+            if ( !SingletonBehaviour<GameController>.Instance.InIntroTutorial )
+            {
+                BackButtonUI.Instance.PopBackButtonAction(BackButton);
+            }
             AddVehicleAndReturnToGarage(vehicleConfig, VehicleManager.PurchaseMethod.Scanned);
         });
 

@@ -28,7 +28,7 @@ class VehicleColourer : MonoBehaviour
         if (_vehicleMaterial == null)
         {
             var defaultColoredMaterial = vehicleConfig.DefaultExteriorMaterial;
-            foreach (var meshRenderer in GetComponentsInChildren<MeshRenderer>())
+            foreach (var meshRenderer in GetComponentsInChildren<MeshRenderer>(true))
             {
                 var materials = meshRenderer.sharedMaterials;
                 
