@@ -10,8 +10,10 @@ public class PauseTests
     public void TheBackKeyPausesTheRaceAndResumesItAfterACountdown()
     {
         var player = new Player().SavedGame(new[] { "BMW_M4_Motorsport" });
-        var commands = RaceTests.ToRace("Park Sprint").Concat(new[] { "key Escape", "wait 1", "screen", "wait 3", "screen", "key Escape", "wait 1", "screen", "wait 5", "screen" });
-        var screens = player.Run(commands.ToArray()).Split("--\n");
+        var toRace = RaceTests.ToRace("Park Sprint");
+        var commands = toRace.Concat(new[] { "key Escape", "wait 1", "screen", "wait 3", "screen", "key Escape", "wait 1", "screen", "wait 5", "screen", "key Escape", "wait 1", "down Exit", "up Exit" });
+        var output = player.Run(commands.ToArray());
+        var screens = output.Split("--\n");
 
         Assert.Contains("PauseUI/Music/Label: Music", screens[2]);
         Assert.Contains("PauseUI/SoundEffects/Label: Sound effects", screens[2]);
@@ -20,6 +22,9 @@ public class PauseTests
         Assert.Equal(LapTime(screens[2]), LapTime(screens[4]));
         Assert.DoesNotContain("PauseUI", screens[5]);
         Assert.NotEqual(LapTime(screens[2]), LapTime(screens[5]));
+        // The race's start (event_quit's value) stays the game time it began at, before its first screen.
+        var start = float.Parse(Regex.Match(output, @"event_quit:\S+ (\S+)").Groups[1].Value, System.Globalization.CultureInfo.InvariantCulture);
+        Assert.InRange(start, 0, toRace.Where(c => c.StartsWith("wait")).Sum(c => float.Parse(c[5..])));
     }
 
     [Fact]

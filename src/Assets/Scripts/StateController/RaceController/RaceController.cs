@@ -710,9 +710,9 @@ class RaceController : SingletonBehaviour<RaceController>
         if (SingletonBehaviour<RaceController>.Instance.State != RaceController.RaceState.WaitingToStart)
         {
             //start countdown timer again for player to enter place
-            TimeOfRaceStart = (Time.realtimeSinceStartup + _countdownSeconds);
+            float timeOfResume = (Time.realtimeSinceStartup + _countdownSeconds);
 
-            _countdownUI.Setup(TimeOfRaceStart, true);
+            _countdownUI.Setup(timeOfResume, true);
 
             StartCoroutine(WaitToStartRaceAfterPause(_countdownSeconds));
         }
