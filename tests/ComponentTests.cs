@@ -88,6 +88,65 @@ public class ComponentTests : IDisposable
         Assert.True(Math.Abs(Quaternion.Dot(Quaternion.Euler(0, 0, 10), tag.transform.rotation)) > 0.9999f);
     }
 
+    // A two-lap race round a 100 m square whose start line is at tf 0; the human's car at (5, 0, 3) drives itself.
+    static (Vehicle, FluffyUnderware.Curvy.CurvySpline) Track()
+    {
+        var car = Race(RaceController.RaceState.Racing, new Vector3(5, 0, 3));
+        car.VehicleAI.enabled = false;
+        Prop(RaceController.Instance, "NumberOfLaps", 2);
+        var spline = new GameObject("Spline").AddComponent<FluffyUnderware.Curvy.CurvySpline>();
+        spline.Closed = true;
+        spline.Add(Vector3.zero, new Vector3(0, 0, 100), new Vector3(100, 0, 100), new Vector3(100, 0, 0));
+        var track = new GameObject("Track").AddComponent<TrackController>();
+        track.enabled = false;
+        Prop(track, "Spline", spline);
+        track.IsSplineLoaded = true;
+        return (car, spline);
+    }
+
+    [Fact]
+    public void ALapCountsOnceWhenTheCarBacksOverTheLineAndAStuckCarIsPutBackOnTheTrack()
+    {
+        var (car, spline) = Track();
+        Assert.True(SplineUtils.Contains(0.9f, 0.8f, 0.2f));
+        var state = new VehicleRaceState(2);
+        void Drive(params float[] path) { foreach (var tf in path) { state.Update(tf); Engine.Step(); } }
+        Drive(0.1f, 0.4f, 0.7f, 0.95f, 0.05f);
+        var best = state.BestLapTime;
+        Drive(0.9f, 0.05f); // back over the line and on again
+        Assert.Equal((2, best), (state.CurrentLap, state.BestLapTime));
+
+        car.ControlsEnabled = true;
+        Frames(1.5f);
+        Assert.True((spline.ToWorldPosition(spline.Interpolate(car.CurrentSplineT)) - car.transform.position).magnitude < 0.1f);
+    }
+
+    [Fact]
+    public void TheAIPushesHardestOffTheNearestWallAndSlowsBehindACarThatHasJustCrossedTheLine()
+    {
+        var (car, spline) = Track();
+        var body = car.GetComponent<Rigidbody>();
+        var wall = new GameObject("Wall", typeof(BoxCollider)) { layer = LayerMask.NameToLayer("TrackWallsCollision") };
+        var pushes = new List<float>();
+        foreach (var gap in new[] { 0.2f, 1.5f })
+        {
+            wall.transform.position = car.transform.position + new Vector3(0, 0, 3.35f + gap);
+            body.velocity = Vector3.zero;
+            Engine.Send(car.VehicleAI, "WallCollisionHandling", new Vector3(50, 0, 3));
+            body.Step(1);
+            pushes.Add(body.velocity.magnitude);
+        }
+        Assert.True(pushes[0] > pushes[1]);
+
+        var ahead = UnityEngine.Object.Instantiate(car);
+        Prop(car, "CurrentSplineT", 0.98f);
+        Prop(ahead, "CurrentSplineT", 0.01f);
+        ahead.GetComponent<Rigidbody>().velocity = new Vector3(0, 0, 10);
+        Set(car.VehicleAI, "_raceLineSpline", spline).Setup(VehicleConfigs.Instance.GetVehicleConfig("BMW_M4_Motorsport"));
+        var desiredSpeed = car.VehicleAI.GetType().GetMethod("CalculateDesiredSpeed", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+        Assert.Equal(8f, (float)desiredSpeed.Invoke(car.VehicleAI, new object[] { 0f, Enum.Parse(desiredSpeed.GetParameters()[1].ParameterType, "BlockedByVehicle"), ahead }), 3);
+    }
+
     [Theory]
     [InlineData(true, 1, 0.5f)]
     [InlineData(true, 0, 0)]

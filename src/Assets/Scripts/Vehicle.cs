@@ -172,6 +172,7 @@ class Vehicle : MonoBehaviour, ISteerableVehicle
             if (Time.time > _timeToRespawn || Input.GetKeyDown(KeyCode.R))
             {
                 _timeToRespawn = Time.time + _timeBeforeRespawn;
+                RespawnAt(_spline.ToWorldPosition(_spline.Interpolate(CurrentSplineT)), Quaternion.LookRotation(_spline.transform.TransformDirection(_spline.GetTangentFast(CurrentSplineT)), Vector3.up));
             }
         }
             

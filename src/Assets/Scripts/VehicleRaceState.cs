@@ -49,8 +49,7 @@ public class VehicleRaceState
             }
             else if ( forwardDistToTf > -0.5f )
             {
-                Progression += forwardDistToTf;
-                _currentMaxTf = currentSplineTf;
+                // Behind the furthest point reached (reversing): no progress until the vehicle passes it again
             }
             else if ( Mathf.Abs(forwardDistToTf) > spline.DistanceToTF(30 /*Easy upper bound distance for checking warping*/) )
             {

@@ -25,9 +25,9 @@ public static class SplineUtils
 		{
 			return t >= min && t <= max;
 		}
-		else if(min < max)
+		else if(min > max)
 		{
-			return t >= max && t <= min;
+			return t >= min || t <= max;
 		}
 		else
 		{
@@ -78,7 +78,7 @@ public static class SplineUtils
 	{
 		var dist = tf2 - tf1;
 
-		if (dist < 0.5f && dist > -0.5f)
+		if (dist <= 0.5f && dist >= -0.5f)
 		{
 			return dist;
 		}

@@ -273,7 +273,7 @@ namespace Assets.Scripts
             bool is_hit = Physics.SphereCast(bodyPosition, _radiusSpherecast, transform.forward, out hit, _maxDistance, _trackWallCollisionLayerMask);
             if (is_hit)
             {
-                float currentForceProportion = hit.distance / _maxDistance;
+                float currentForceProportion = 1 - hit.distance / _maxDistance;
 
                 Vector3 forceToAdd;
                 forceToAdd = new Vector3(pointAhead.x - _vehicle.Position.x, 0.0f, pointAhead.z - _vehicle.Position.z).normalized * _turningForce * currentForceProportion;
@@ -365,7 +365,7 @@ namespace Assets.Scripts
                 case BlockState.NotBlocked:
                     return speedFromCornerAngle;
                 case BlockState.BlockedByVehicle:
-                    var distanceBehind = _raceLineSpline.TFToDistance(blockingVehicle.CurrentSplineT) - _raceLineSpline.TFToDistance(_vehicle.CurrentSplineT);
+                    var distanceBehind = Mathf.Repeat(_raceLineSpline.TFToDistance(blockingVehicle.CurrentSplineT) - _raceLineSpline.TFToDistance(_vehicle.CurrentSplineT), _raceLineSpline.Length);
                     var closeThreshold = (blockingVehicle.Radius + _vehicle.Radius) * 2.5f;
                     var farThreshold = closeThreshold * 3.5f;
                     if (_debugRendererCollisionChecks)
@@ -510,7 +510,7 @@ namespace Assets.Scripts
                 {
                     if (laneOffset < _leftSideWidths[i] || laneOffset > _rightSideWidths[i])
                     {
-                        blockingSplineT = Mathf.Repeat(_vehicle.CurrentSplineT + i * _distanceBetweenTrackWidthSamples, 1f);
+                        blockingSplineT = Mathf.Repeat(_vehicle.CurrentSplineT + _raceLineSpline.DistanceToTF(i * _distanceBetweenTrackWidthSamples), 1f);
                         break;
                     }
                 }
@@ -537,7 +537,7 @@ namespace Assets.Scripts
                 }
 
                 var relativeVelocity = ourCar.Velocity - _vehicle.Velocity;
-                var ourCarSplineBehindT = ourCar.CurrentSplineT - _vehicle.RadiusInSplineTf;
+                var ourCarSplineBehindT = ourCar.CurrentSplineT - ourCar.RadiusInSplineTf;
                 var ourCarSplineBlockedT = PredictFutureDesiredSplineT(ourCar, relativeVelocity, _collisionEstimationTime / 2f) + _raceLineSpline.DistanceToTF(ourCar.Radius * reserveSpaceMultiplier);
                 if (SplineUtils.Overlaps(splineBehindTf, splineBlockedTf, ourCarSplineBehindT, ourCarSplineBlockedT))
                 {
