@@ -75,6 +75,11 @@ class Benchmark : SingletonBehaviour<Benchmark>
 
         QualityManager.Instance.SetBenchmarkScore(benchmarkScore);
 
+        foreach (Transform benchmarkObject in _benchmarkObjectParent)
+        {
+            Destroy(benchmarkObject.gameObject);
+        }
+
         gameObject.SetActive(false);
         Application.targetFrameRate = initialTargetFrameRate;
         callback();

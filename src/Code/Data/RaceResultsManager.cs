@@ -206,8 +206,13 @@ class RaceResultsManager : SingletonBehaviour<RaceResultsManager>, IObservableVa
 		[Autocomplete(typeof(RaceEventConfigs), "Autocomplete")]
 		string raceEventConfigName, int racePoints)
 	{
-		SingletonBehaviour<RaceResultsManager>.Instance.AwardPoints(
-			Utils.ScriptableObjectSingleton<RaceEventConfigs>.Instance.GetConfig(raceEventConfigName), racePoints);
+		var raceEventConfig = Utils.ScriptableObjectSingleton<RaceEventConfigs>.Instance.GetConfig(raceEventConfigName);
+		if (raceEventConfig == null)
+		{
+			Debug.LogError("No event called " + raceEventConfigName);
+			return;
+		}
+		SingletonBehaviour<RaceResultsManager>.Instance.AwardPoints(raceEventConfig, racePoints);
 		Debug.Log("Awarded " + racePoints + ". Total is now " +
 				  SingletonBehaviour<RaceResultsManager>.Instance.TotalRacePoints);
 		SingletonBehaviour<SaveSystem>.Instance.Save();

@@ -31,7 +31,7 @@ class RaceResultsRow : MonoBehaviour
         if (!raceState.HasFinished)
         {
             float nominalCurrentLapTime = raceState.LapTime / raceState.LapProgression;
-            if (nominalCurrentLapTime > nominalBestRaceTime)
+            if (nominalBestRaceTime <= 0 || nominalCurrentLapTime < nominalBestRaceTime)
             {
                 nominalBestRaceTime = nominalCurrentLapTime;
             }

@@ -48,7 +48,7 @@ class Speedometer : MonoBehaviour
 
         _maxSpeed = vehicleConfig.Stats.First(kvp => kvp.Name == "Max Speed").Value;
 
-        int numberOfPips = Mathf.CeilToInt(_maxSpeed / 10f);
+        int numberOfPips = Mathf.CeilToInt(_maxSpeed / 10f) + 1;
         _degreesPerPip = (_degreesAtMax - _degreesAtMin) / (numberOfPips - 1);
         for (int i = 0; i < numberOfPips; i++)
         {

@@ -46,6 +46,7 @@ internal class TimeTrialUI : MonoBehaviour
     {
         if ( goal == TimeTrialGoal.None )  
         {
+            _currentGoal = goal;
             _goalArea.gameObject.SetActive(false);
             return;
         }

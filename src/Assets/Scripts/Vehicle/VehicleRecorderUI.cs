@@ -47,6 +47,7 @@ class VehicleRecorderUI : MonoBehaviour
             _vehicleRecorder = vehicle.gameObject.AddComponent<VehicleRecorder>();
         }
 
+        _vehicleRecorder.enabled = true;
         _vehicleRecorder.StartRecording(SingletonBehaviour<RaceController>.Instance.TrackGameObject.transform);
         _recordButtonText.text = "Stop";
     }
@@ -55,10 +56,17 @@ class VehicleRecorderUI : MonoBehaviour
     {
         _recordButtonText.text = "Record";
         _recorderState = RecorderState.Idle;
+        _vehicleRecorder.enabled = false;
     }
 
     public void SaveRecording()
     {
+        if (_vehicleRecorder == null)
+        {
+            Debug.LogWarning("Nothing recorded to save");
+            return;
+        }
+
         string raceType = "gold";
         if (_silverToggle.isOn)
         {

@@ -14,7 +14,7 @@ class TutorialTextDisabler : MonoBehaviour
         if(_alreadyTriggered)
             return;
         Vehicle vehicle = other.GetComponentInParent<Vehicle>();
-        if (vehicle.IsHumanPlayer)
+        if (vehicle != null && vehicle.IsHumanPlayer)
         {
             _text.SetBool("Visible", _show);
             _alreadyTriggered = true;

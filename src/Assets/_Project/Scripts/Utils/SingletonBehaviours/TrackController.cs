@@ -257,7 +257,7 @@ class TrackController : SingletonBehaviour<TrackController>
         int minFrom = minControl.SegmentIndex;
 
         CurvySplineSegment maxControl = Spline.TFToSegment(maxTf, out controlPointT, CurvyClamping.Loop);
-        int maxFrom = maxControl.SegmentIndex;
+        int maxFrom = maxControl.SegmentIndex < minFrom ? maxControl.SegmentIndex + Spline.Count : maxControl.SegmentIndex;
 
         GetWidthsAt(minTf, out float left, out float right, out float racingLine, margin);
         leftWidths.Add(left);
@@ -269,11 +269,11 @@ class TrackController : SingletonBehaviour<TrackController>
         rightWidths.Add(right);
         racingLineWidths.Add(racingLine);
 
-        for (int m = MathUtils.Mod(minFrom + 1, Spline.Count); m < maxFrom; ++m)
+        for (int m = minFrom + 1; m < maxFrom; ++m)
         {
-            leftWidths.Add(_tfLeftWidth[m] + margin);
-            rightWidths.Add(_tfRightWidth[m] - margin);
-            racingLineWidths.Add(_tfRacingLine[m]);
+            leftWidths.Add(_tfLeftWidth[MathUtils.Mod(m, Spline.Count)] + margin);
+            rightWidths.Add(_tfRightWidth[MathUtils.Mod(m, Spline.Count)] - margin);
+            racingLineWidths.Add(_tfRacingLine[MathUtils.Mod(m, Spline.Count)]);
         }
     }
     
