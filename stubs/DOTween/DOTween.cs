@@ -1,6 +1,6 @@
 // Stand-in for DOTween (DG.Tweening): linear tweens of UI colours and alphas, run by the frame loop in game time from
 // the next frame on, starting from the value the target has then; onComplete is called once at the end, and a tween
-// whose target was destroyed stops silently.
+// whose target was destroyed stops silently, and so do a target's tweens that DOKill stops.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -34,6 +34,8 @@ namespace DG.Tweening
             _running.Add(this);
         }
 
+        internal static int Kill(UnityEngine.Object target) => _running.RemoveAll(tween => tween._target == target);
+
         static void TickAll()
         {
             foreach (var tween in _running.ToArray()) tween.Tick();
@@ -41,7 +43,7 @@ namespace DG.Tweening
 
         void Tick()
         {
-            if (Time.frameCount == _createdFrame) return;
+            if (Time.frameCount == _createdFrame || !_running.Contains(this)) return;
             if (_target == null)
             {
                 _running.Remove(this);
@@ -75,6 +77,8 @@ namespace DG.Tweening
 
         public static Tweener DOFade(this CanvasGroup target, float endValue, float duration) =>
             To(target, duration, () => target.alpha, a => target.alpha = a, endValue);
+
+        public static int DOKill(this Component target) => Tweener.Kill(target);
 
         public static Tweener DOColor(this Image target, Color endValue, float duration)
         {

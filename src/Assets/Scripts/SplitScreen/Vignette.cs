@@ -21,6 +21,7 @@ class Vignette : SingletonBehaviour<Vignette>
     public void FadeIn(float time = 0.3f, Action onComplete = null)
     {
         gameObject.SetActive(true);
+        _canvasGroup.DOKill();
 
         _canvasGroup.DOFade(1, time).onComplete += () => 
         {
@@ -34,6 +35,7 @@ class Vignette : SingletonBehaviour<Vignette>
     public void FadeInThenOut(Action midFadeAction)
     {
         gameObject.SetActive(true);
+        _canvasGroup.DOKill();
 
         _canvasGroup.DOFade(1, 0.3f).onComplete += () => 
         {
