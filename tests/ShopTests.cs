@@ -53,7 +53,9 @@ public class ShopTests
     {
         var player = new Player().SavedGame(new[] { "BMW_M4_Motorsport" }, 7999);
         var output = player.Run(OpenShop.Concat(new[] { "down Buy", "up Buy", "wait 1", "screen", "down Primary", "up Primary", "wait 3", "screen",
-            "down LMS", "up LMS", "down Buy", "up Buy", "wait 2", "key Escape", "wait 3" }).Concat(Player.PhotoThenCustomise).ToArray());
+            "down LMS", "up LMS", "down Buy", "up Buy", "wait 2", "key Escape", "wait 3" }).Concat(OpenShop.Skip(1))
+            .Concat(new[] { "down GT3 R", "up GT3 R", "key Escape", "wait 3" }).Concat(OpenShop.Skip(1)).Concat(new[] { "screen", "key Escape", "wait 3" })
+            .Concat(Player.PhotoThenCustomise).ToArray());
 
         Assert.Contains("MessageBoxUI/titleText: Not enough coins", output);
         Assert.DoesNotContain("vehicle_acquired", output);
@@ -61,13 +63,17 @@ public class ShopTests
         Assert.Equal(new[] { "BMW_M4_Motorsport" }, Vehicles(player));
         Assert.Equal(7999, (int)player.Save["_currencyManagerSaveData"]["_currencyAmount"]);
         Assert.Contains("down: no active object Buy", output);
+        Assert.Contains("ShopUI/VehicleUI/Buy/Text: Buy 8,000", output.Split("--")[2]); // reopened after leaving mid-turn
         player.AssertPhotoAndColourOf(output, "BMW_M4_Motorsport", "BMW M4 Motorsport");
     }
 
     [Fact]
     public void ScanningAToyBoxAddsItsVehicle()
     {
-        var player = new Player().SavedGame(new[] { "BMW_M4_Motorsport" }).Device("cameraPermission", "ask");
+        var player = new Player().SavedGame(new[] { "BMW_M4_Motorsport" }, 12000).Device("cameraPermission", "ask");
+        var save = player.Save; // the R8, affordable, was seen in the shop since it became so
+        save["_vehicleManagerSaveData"]["_hasViewedSinceBeingAbleToAfford"]["Audi_R8_LMS"] = true;
+        File.WriteAllText(Path.Combine(player.Data, "save.dat"), save.ToString());
         var output = player.Run(OpenScanner.Concat(new[] { "wait 2", "screen", "camera " + Barcode(player, "5012345000022"), "wait 5", "screen" }).Concat(Player.PhotoThenCustomise).ToArray());
 
         Assert.DoesNotContain("CameraPermissionMessage", output);
@@ -75,6 +81,7 @@ public class ShopTests
         Assert.Contains("GarageUI/VehicleLogo/vehicleSubName: M", output);
         Assert.Contains("GarageUI/TopBar/Settings/Label: Settings", output.Split("--\n")[1]);
         Assert.Equal(new[] { "BMW_M4_Motorsport", "BMW_X6_M" }, Vehicles(player));
+        Assert.True((bool)player.Save["_vehicleManagerSaveData"]["_hasViewedSinceBeingAbleToAfford"]["Audi_R8_LMS"]);
         player.AssertPhotoAndColourOf(output, "BMW_X6_M", "BMW X6 M");
     }
 

@@ -122,7 +122,7 @@ internal class ShopController : MonoBehaviour
             {
                 AnalyticsSystem.SendEvent("tutorial_vehicle_acquired",
                     new KeyValuePair<string, object>("method", purchaseMethod.ToString().ToLower()),
-                    new KeyValuePair<string, object>("vehicle", _currentVehicle.AssetName));
+                    new KeyValuePair<string, object>("vehicle", vehicleConfig.AssetName));
 
                 SingletonBehaviour<TutorialManager>.Instance.MarkTutorialAsSeen("Startup");
                 SingletonBehaviour<CurrencyManager>.Instance.ConvertUnsavedCurrencyToSaved();
@@ -199,6 +199,7 @@ internal class ShopController : MonoBehaviour
         _shopUI.Hide();
         _vehicleOrbitCamera.LookAtSpawnpoint(null);
         _currentVehicle = null;
+        _isTransitioning = false;
 
         gameObject.SetActive(false);
 

@@ -116,7 +116,7 @@ class VehicleManager : SingletonBehaviour<VehicleManager>
         
         AnalyticsSystem.SendEvent("vehicle_acquired", new[] { new KeyValuePair<string, object>("method", purchaseMethod.ToString().ToLower()), new KeyValuePair<string, object>("vehicle", config.AssetName) }, OwnedVehicleList.Length);
 
-        if (OwnedVehicleList.Length == VehicleConfigs.Instance.ConfigList.Length)
+        if (OwnedVehicleList.Length + 1 == VehicleConfigs.Instance.ConfigList.Length)
         {
             AnalyticsSystem.SendEvent("all_vehicles_acquired", new[] { new KeyValuePair<string, object>("method", purchaseMethod.ToString().ToLower()), new KeyValuePair<string, object>("vehicle", config.AssetName) });
         }

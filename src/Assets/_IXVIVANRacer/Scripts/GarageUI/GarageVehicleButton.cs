@@ -54,6 +54,7 @@ class GarageVehicleButton : MonoBehaviour
 			_animator.SetBool("IsActive", IsActiveVehicle);
 		}
 
+		_canAfford = SingletonBehaviour<CurrencyManager>.Instance.CanAfford(_config.CurrencyCost);
 		bool nowShouldBeAffordable = _config.CanBePurchased && _canAfford || _config.CanBeUnlockedByInstallingShellApp;
 		bool hasBeenViewedSinceItBecameAffordable = SingletonBehaviour<VehicleManager>.Instance.HasVehicleBeenViewedSinceItWasAffordable(_config);
 

@@ -100,6 +100,7 @@ internal class VehicleOrbitCamera : MonoBehaviour
 
         if (_currentVehicleSpawnPoint == null || instant || targetSpawnPoint == null)
         {
+            StopAllCoroutines();
             if (_currentVehicleSpawnPoint != null)
             {
                 _currentVehicleSpawnPoint.IsActiveVehicle = false;
@@ -133,6 +134,7 @@ internal class VehicleOrbitCamera : MonoBehaviour
     void OnDisable()
     {
         StopMoving();
+        _isTransitioning = false;
     }
 
     private System.Collections.IEnumerator LerpCameraToVehicle(GarageVehicleSpawnPoint targetSpawnPoint)
