@@ -70,10 +70,10 @@ public class RaceTests
     }
 
     [Fact]
-    public void ALockedEventShowsThePointsItNeedsAndDoesNotOpen()
+    public void ALockedEventShowsThePointsItNeedsAndDoesNotOpenInAListReopenedAtOnce()
     {
         var player = new Player().SavedGame(new[] { "BMW_M4_Motorsport" }, 0, "Park_Race_Forwards=6,Park_TimeTrial_Forwards=4");
-        var output = player.Run("wait 8", "down Race", "up Race", "wait 2", "down Button Beach Championship", "up Button Beach Championship", "wait 2", "screen");
+        var output = player.Run("wait 8", "down Race", "up Race", "wait 2", "key Escape", "wait 0.5", "down Race", "up Race", "wait 2", "down Button Beach Championship", "up Button Beach Championship", "wait 2", "screen");
 
         Assert.Contains("Button Beach Championship/EventInfo(Clone)/racePointsText: 20 points to unlock", output);
         Assert.DoesNotContain("EventInfo/Info/", output);

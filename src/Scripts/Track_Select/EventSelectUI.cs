@@ -30,6 +30,7 @@ class EventSelectUI : MonoBehaviour {
 		SingletonBehaviour<TutorialManager>.Instance.MarkTutorialAsSeen("Event Select");
 
 		_onClose = onClose;
+		StopAllCoroutines();
 		gameObject.SetActive(true);
 		_animator.SetBool("Visible", true);
 		_animator.SetBool("Instantly", instantly);
