@@ -240,6 +240,23 @@ public class ComponentTests : IDisposable
     }
 
     [Fact]
+    public void TheProfileCountsItsShownAmountUpAndDownToANewValue()
+    {
+        var element = new GameObject("Coins", typeof(ProfileUIElement));
+        Wire(new[] { element });
+        var coins = new GameObject("Currency").AddComponent<CurrencyManager>();
+        coins.Initialise(new CurrencyManagerSaveData { _currencyAmount = 100 });
+        element.GetComponent<ProfileUIElement>().Setup(coins);
+        var text = element.GetComponentInChildren<TextMeshProUGUI>();
+        coins.AddUnsavedCurrency(5);
+        Frames(1);
+        Assert.Equal("105", text.text);
+        coins.AddUnsavedCurrency(-10);
+        Frames(1);
+        Assert.Equal("95", text.text);
+    }
+
+    [Fact]
     public void TheTutorialIntroSpinsWheelsFollowsCamerasAndHidesTheHintOnceForTheHuman()
     {
         var wheel = new GameObject("Wheel");

@@ -37,11 +37,11 @@ internal class ProfileUIElement : MonoBehaviour
         
         if (_currentValue > _showingAmount)
         {
-            _showingAmount = Mathf.RoundToInt(Mathf.MoveTowards(_showingAmount, _currentValue, Time.deltaTime * _speed));
+            _showingAmount = Mathf.CeilToInt(Mathf.MoveTowards(_showingAmount, _currentValue, Time.deltaTime * _speed));
         }
         else
         {
-            _showingAmount = Mathf.RoundToInt(Mathf.MoveTowards(_showingAmount, _currentValue, Time.deltaTime * _speed));
+            _showingAmount = Mathf.FloorToInt(Mathf.MoveTowards(_showingAmount, _currentValue, Time.deltaTime * _speed));
         }
 
         UpdateUI();
