@@ -109,7 +109,7 @@ public class ColourPickerTests : IDisposable
     [Fact]
     public void TheScrollingPickerListsTheCarsColoursWithItsOwnSelectedAndMovesTheSelectionToTheTappedOne()
     {
-        Place<ScrollingVehicleColorPickerUI>("Black");
+        var picker = Place<ScrollingVehicleColorPickerUI>("Black");
         Run("wait 1");
         var buttons = Buttons();
         Color Background(string name) => Build.Get<UnityEngine.UI.Image>(buttons.Single(b => Shown(b).Name == name), "_backgroundImage").color;
@@ -120,6 +120,11 @@ public class ColourPickerTests : IDisposable
         Assert.Equal("Red", _picked.Single().Name);
         Assert.Equal((Color.black, Color.white), (Background("Black"), Background("Red")));
         AssertTheCarIs(_picked[0]);
+
+        picker.Deactivate();
+        Run("wait 1");
+        Assert.Empty(Buttons());
+        Assert.Null(GarageController.Instance.VehicleOrbitCamera.DeadzoneFunction);
     }
 
     [Theory]
@@ -133,6 +138,24 @@ public class ColourPickerTests : IDisposable
         Run("drag Picker " + drag + " 0", "wait 2");
         Assert.Equal(end, _picked.Last().Name);
         Assert.InRange(Buttons().Single(button => Shown(button).Name == end).RectTransform.localScale.x, 1.49f, 1.5f);
+    }
+
+    [Fact]
+    public void AGhostlyCarGetsBackEachPartsOwnMaterialsWithAHiddenPartBeforeTheBody()
+    {
+        var car = new GameObject("Car", typeof(VehicleColourer));
+        var lights = Build.Go("Lights", car.transform, typeof(MeshRenderer)).GetComponent<MeshRenderer>();
+        lights.gameObject.SetActive(false);
+        Material glass = new Material(Shader.Find("Standard")), tyres = new Material(Shader.Find("Standard"));
+        lights.sharedMaterials = new[] { glass };
+        var body = Build.Go("Body", car.transform, typeof(MeshRenderer)).GetComponent<MeshRenderer>();
+        body.sharedMaterials = new[] { M4.DefaultExteriorMaterial, tyres };
+        var colourer = car.GetComponent<VehicleColourer>();
+        colourer.Setup(M4, M4.DefaultExteriorColor, false);
+        colourer.MakeGhostly(true);
+        colourer.MakeGhostly(false);
+        Assert.Same(glass, lights.sharedMaterials[0]);
+        Assert.Same(tyres, body.sharedMaterials[1]);
     }
 
     [Theory]

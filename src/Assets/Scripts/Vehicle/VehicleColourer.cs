@@ -11,6 +11,8 @@ class VehicleColourer : MonoBehaviour
     VehicleConfig _vehicleConfig;
     MeshRenderer[] _recolourableMeshRenderers;
     Material _vehicleMaterial;
+    Material _ghostMaterial;
+    Material _lowQualityMaterial;
     float _timeToReachTargetMaterial;
     Coroutine _currentCoroutine;
 
@@ -71,11 +73,15 @@ class VehicleColourer : MonoBehaviour
 
         var shader = Shader.Find("Custom/Ghost");
 
-        var newMat = new Material(shader);
+        if (_ghostMaterial == null)
+        {
+            _ghostMaterial = new Material(shader);
+        }
+        var newMat = _ghostMaterial;
         newMat.SetColor("_Color", new Color(1,1,1,0.5f));
 
         var count = 0;
-        foreach (var meshRenderer in GetComponentsInChildren<MeshRenderer>())
+        foreach (var meshRenderer in GetComponentsInChildren<MeshRenderer>(true))
         {
             var materials = meshRenderer.sharedMaterials;
             if (change)
@@ -128,7 +134,11 @@ class VehicleColourer : MonoBehaviour
                 lowQualityMaterial.color = targetColorMaterial.color;
             }
             
-            targetColorMaterial = lowQualityMaterial;
+            if (_lowQualityMaterial != null)
+            {
+                Destroy(_lowQualityMaterial);
+            }
+            targetColorMaterial = _lowQualityMaterial = lowQualityMaterial;
         }
         
         if (_vehicleMaterial.shader != targetColorMaterial.shader)

@@ -71,6 +71,12 @@ namespace VehicleColorPicker
 
 		public void Deactivate()
 		{
+			GarageController.Instance.VehicleOrbitCamera.DeadzoneFunction -= ProvideOrbitCameraDeadzone;
+			foreach (var button in _buttons.Values)
+			{
+				Destroy(button.gameObject);
+			}
+			_buttons.Clear();
 		}
 
 		IEnumerator UpdateWidthNextFrame()

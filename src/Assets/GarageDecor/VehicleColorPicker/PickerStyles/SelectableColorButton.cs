@@ -15,7 +15,7 @@ namespace VehicleColorPicker
 
         Action<VehicleColor> _onColorSelected;
         VehicleColor _color;
-        static bool _isSelected;
+        bool _isSelected;
         CanvasGroup _canvasGroup;
 
         public RectTransform RectTransform { get; private set; }

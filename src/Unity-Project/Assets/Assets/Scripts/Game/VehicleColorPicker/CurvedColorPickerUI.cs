@@ -102,6 +102,7 @@ namespace VehicleColorPicker
                 _buttons.Add(selectableColorButton);
                 selectableColorButton.Setup(color, OnColorSelected);
             }
+            UpdateCurrentColor(_currentPosition);
         }
 
         public void Show()
@@ -114,6 +115,7 @@ namespace VehicleColorPicker
         public void Hide()
         {
             _targetVisibilityAmount = 0;
+            _dragging = false;
             
             var orbitCamera = SingletonBehaviour<GarageController>.Instance.VehicleOrbitCamera;
             orbitCamera.DeadzoneFunction -= ProvideOrbitCameraDeadzone;
