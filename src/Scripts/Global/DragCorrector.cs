@@ -10,7 +10,7 @@ public class DragCorrector : MonoBehaviour
 
     private void Start()
     {
-        int pixelDragThreshold = (int)(_baseThreshold * Screen.dpi / _basePixelsPerInch);
+        int pixelDragThreshold = (int)(_baseThreshold * (Screen.dpi > 0 ? Screen.dpi : _basePixelsPerInch) / _basePixelsPerInch);
         EventSystem system = GetComponent<EventSystem>();
         if (system)
         {

@@ -21,6 +21,6 @@ class FaceCamera : MonoBehaviour
     public void LateUpdate()
     {
         var normal = (_baseRotationQuaternion * transform.parent.rotation) * Vector3.up;
-        transform.rotation = Quaternion.LookRotation(_camera.transform.rotation * Vector3.forward, _camera.transform.rotation * Vector3.up);
+        transform.rotation = Quaternion.LookRotation(_camera.transform.rotation * Vector3.forward, _camera.transform.rotation * Vector3.up) * _baseRotationQuaternion;
     }
 }

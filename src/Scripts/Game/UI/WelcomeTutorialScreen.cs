@@ -128,7 +128,7 @@ public class WelcomeTutorialScreen : SingletonBehaviour<WelcomeTutorialScreen>
                 }
                 lines.Add(text.Substring(start, lastSpace - start));
 
-                start = lastSpace + 1;
+                start = text[lastSpace] == ' ' ? lastSpace + 1 : lastSpace;
                 lastSpace = -1;
             }
             else if (c == ' ')
@@ -137,7 +137,7 @@ public class WelcomeTutorialScreen : SingletonBehaviour<WelcomeTutorialScreen>
             }
         }
 
-        if (start < (text.Length - 1))
+        if (start < text.Length)
         {
             lines.Add(text.Substring(start));
         }

@@ -18,7 +18,10 @@ class LanguageSelectorUI : MonoBehaviour
 
 	public void Show(bool withBack, Action onComplete)
 	{
-		AnalyticsSystem.SendEvent("first_run", null);
+		if (!withBack)
+		{
+			AnalyticsSystem.SendEvent("first_run", null);
+		}
 
 		_onComplete = onComplete;
 		_hasBack = withBack;
