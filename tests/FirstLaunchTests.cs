@@ -1,3 +1,4 @@
+using System.IO;
 using System.Linq;
 using Xunit;
 
@@ -33,5 +34,19 @@ public class FirstLaunchTests
         Assert.DoesNotContain("tutorial_race_started", second);
         Assert.DoesNotContain("Language(Clone)", second);
         Assert.Contains("VehicleLogo/vehicleSubName: Motorsport", second);
+    }
+
+    [Theory]
+    [InlineData("")]
+    [InlineData("{\"_version\":")]
+    public void AnEmptyOrBrokenSaveFileStartsANewGame(string saved)
+    {
+        var player = new Player();
+        File.WriteAllText(Path.Combine(player.Data, "save.dat"), saved);
+        var output = player.Run("wait 3", "screen");
+
+        Assert.Contains("Language(Clone)/buttonText: English", output);
+        Assert.DoesNotContain("Exception", output);
+        Assert.Equal(5, (int)player.Save["_version"]);
     }
 }

@@ -130,12 +130,19 @@ internal class SaveSystem : SingletonBehaviour<SaveSystem>
             using ( FileStream fs = File.OpenRead(SaveFilePath) )
             {
                 JsonReader reader = new JsonReader(fs, _jsonReaderSettings);
-                SaveFile = (SaveFile)reader.Deserialize(typeof(SaveFile));
-                if ( SaveFile._version < SaveFile._currentVersion )
+                try
                 {
-                    Debug.LogWarning("Created new save file as the version has changed");
-                    CreateNewSaveFile();
+                    SaveFile = (SaveFile)reader.Deserialize(typeof(SaveFile));
                 }
+                catch ( Exception )
+                {
+                    // An unreadable save file is replaced below, as an empty one is.
+                }
+            }
+            if ( SaveFile == null || SaveFile._version < SaveFile._currentVersion )
+            {
+                Debug.LogWarning("Created new save file as the saved one is unreadable or its version has changed");
+                CreateNewSaveFile();
             }
         }
     }
