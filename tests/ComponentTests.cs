@@ -273,6 +273,29 @@ public class ComponentTests : IDisposable
     }
 
     [Fact]
+    public void AScannedBarcodeIsHighlightedWhereItShowsInEitherLandscape()
+    {
+        new GameObject("Back").AddComponent<BackButtonUI>();
+        var highlighter = new GameObject("Highlighter", typeof(RectTransform), typeof(Animator), typeof(AnimationCallback));
+        var scanner = new GameObject("Scanner");
+        scanner.SetActive(false);
+        var ui = Set(Set(scanner.AddComponent<BarcodeScannerUI>(), "_barcodeHighlighter", highlighter), "_webCamTexture", new WebCamTexture(1024, 768, 30));
+        var barcode = new ZXing.Result("5012345000022", null, new[] { new ZXing.ResultPoint(2, 4), new ZXing.ResultPoint(6, 4) }, ZXing.BarcodeFormat.EAN_13);
+        Vector2 HighlightedAt(DeviceOrientation orientation)
+        {
+            Input.deviceOrientation = orientation;
+            typeof(BarcodeScannerUI).GetMethod("StartScanSequence", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(ui, new object[] { null, barcode });
+            return ((RectTransform)highlighter.transform).anchorMin;
+        }
+        var left = HighlightedAt(DeviceOrientation.LandscapeLeft);
+        var right = HighlightedAt(DeviceOrientation.LandscapeRight);
+        Input.deviceOrientation = DeviceOrientation.LandscapeLeft;
+        Assert.Equal(0.25f, left.x, 3);
+        Assert.Equal(1 - left.x, right.x, 3);
+        Assert.Equal(1 - left.y, right.y, 3);
+    }
+
+    [Fact]
     public void TheWelcomeScreenTypesEachSpeechAndTapsSkipMoveOnAndAtTheEndClose()
     {
         Application.DataPath = Directory.CreateTempSubdirectory("racer-").FullName;

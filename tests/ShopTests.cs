@@ -68,7 +68,8 @@ public class ShopTests
     public void ScanningAToyBoxAddsItsVehicle()
     {
         var player = new Player().SavedGame(new[] { "BMW_M4_Motorsport" }).Device("cameraPermission", "ask");
-        var output = player.Run(OpenScanner.Concat(new[] { "wait 2", "screen", "camera " + Barcode(player, "5012345000022"), "wait 5", "screen" }).Concat(Player.PhotoThenCustomise).ToArray());
+        // Closed with back before the camera is set up (its tutorial shows), then opened again.
+        var output = player.Run(OpenShop.Concat(new[] { "down Scan", "up Scan", "key Escape", "wait 1" }).Concat(OpenScanner.Skip(OpenShop.Length)).Concat(new[] { "wait 2", "screen", "camera " + Barcode(player, "5012345000022"), "wait 5", "screen" }).Concat(Player.PhotoThenCustomise).ToArray());
 
         Assert.DoesNotContain("CameraPermissionMessage", output);
         Assert.Contains("vehicle_acquired:method=scanned:vehicle=BMW_X6_M", output);

@@ -107,6 +107,8 @@ class BarcodeScannerUI : SingletonBehaviour<BarcodeScannerUI>
 
     void SetupWebCamTexture()
     {
+        if (_webCamTexture != null)
+            Destroy(_webCamTexture);
 
         _webCamTexture = new WebCamTexture(1024, 768, 30);
         _webCamTexture.Play();
@@ -192,7 +194,8 @@ class BarcodeScannerUI : SingletonBehaviour<BarcodeScannerUI>
         
         gameObject.SetActive(false);
 
-        _webCamTexture.Stop();
+        if (_webCamTexture != null)
+            _webCamTexture.Stop();
 
         // Shutdown barcode thread.
         if(_scanThread != null)
@@ -352,8 +355,8 @@ class BarcodeScannerUI : SingletonBehaviour<BarcodeScannerUI>
         // we find the center
         Vector2 centerUVScreen = bl + (tr - bl) / 2f;
 
-        // we map the center to the UI anchoring space, note the textures UVs are bottom up
-        var correctedPosition = new Vector2(centerUVScreen.x * PlatformXMultiplier / _webCamTexture.width, 1f - centerUVScreen.y * PlatformYMultipiler / _webCamTexture.height);
+        // we map the center to the UI anchoring space, note the textures UVs are bottom up; a -1 multiplier flips it about the centre, as the view's scale does
+        var correctedPosition = new Vector2(0.5f + (centerUVScreen.x / _webCamTexture.width - 0.5f) * PlatformXMultiplier, 0.5f - (centerUVScreen.y / _webCamTexture.height - 0.5f) * PlatformYMultipiler);
 
         float targetAspectRatio = (float)Screen.width / (float)Screen.height;
         float sourceAspectRatio = (float)_webCamTexture.width / (float)_webCamTexture.height;
