@@ -31,7 +31,7 @@ public class ARTests
         Assert.Contains("ARGarage/Tips/Tip2: Move your phone to choose the spot, then tap Place.", screens[0]);
         Assert.Contains("PhotoCapture/marketingText: My BMW M4 Motorsport", screens[1]);
         Assert.Contains("argarage_image_saved:vehicle=BMW_M4_Motorsport:scale=scaled", output);
-        Assert.Single(Directory.GetFiles(Path.Combine(player.Data, "gallery"), "*.png", SearchOption.AllDirectories));
+        Assert.Single(Directory.GetFiles(Path.Combine(player.Data, "gallery"), "*.jpg", SearchOption.AllDirectories));
         Assert.Contains("ARGarage/Tips/Tip2", screens[2]);
         Assert.Contains("GarageUI/VehicleLogo/vehicleSubName: Motorsport", screens[3]);
         Assert.DoesNotContain("ARGarage", screens[3]);

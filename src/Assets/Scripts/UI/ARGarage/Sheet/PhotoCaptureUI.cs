@@ -109,7 +109,7 @@ internal class PhotoCaptureUI : MonoBehaviour
                 }
                 break;
             case NativeGallery.Permission.Granted:
-                var saveResult = NativeGallery.SaveImageToGallery(temporaryFilenameForImage, _appNameString.ToString(), _appNameString.ToString() + "_" + DateTime.Now.ToString("yyyyddMHHmmss") + ".png");
+                var saveResult = NativeGallery.SaveImageToGallery(temporaryFilenameForImage, _appNameString.ToString(), _appNameString.ToString() + "_" + DateTime.Now.ToString("yyyyMMddHHmmss") + ".jpg");
                 if (saveResult != NativeGallery.Permission.Granted)
                 {
                     HandlePermissions(saveResult, temporaryFilenameForImage, attempts + 1);
@@ -171,6 +171,7 @@ internal class PhotoCaptureUI : MonoBehaviour
 
         var filePath = Path.Combine(Application.temporaryCachePath, "IXVIVAN M Racers.jpg");
         File.WriteAllBytes(filePath, ss.EncodeToJPG(90));
+        Destroy(ss);
 
         BackButtonUI.Instance.SetBackButtonVisibility(true);
         _buttons.gameObject.SetActive(true);
