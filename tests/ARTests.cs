@@ -20,9 +20,9 @@ public class ARTests
     static Player ARPhone() => new Player().SavedGame(Cars).Device("arcore", "SupportedInstalled");
 
     [Fact]
-    public void TheARGaragePlacesTheCarOnTheFloorTakesAToySizedPhotoAndGoesBack()
+    public void TheARGaragePlacesTheCarOnATexturedFloorTakesAToySizedPhotoAndGoesBack()
     {
-        var player = ARPhone().Device("cameraPermission", "granted").Device("galleryPermission", "granted");
+        var player = ARPhone().Device("cameraPermission", "granted").Device("galleryPermission", "granted").Device("arFloor", "textured");
         var output = player.Run("wait 10", "down ArMode", "up ArMode", "wait 3", "screen", "down Scale", "up Scale",
             "down Place", "up Place", "wait 2", "screen", "down Save", "up Save", "wait 1", "down Primary", "up Primary",
             "key Escape", "wait 2", "screen", "key Escape", "wait 3", "screen");

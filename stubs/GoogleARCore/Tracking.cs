@@ -1,6 +1,8 @@
 // Stand-in for ARCore's tracking (GoogleARCore): the session tracks once ARCore is installed and the camera allowed;
 // the phone is held still at the session's origin, tilted down at the floor; the floor is a plane below it, found
-// (device setting "arFloor": "found", the default) or never found ("none"), that rays cast at it hit.
+// (device setting "arFloor": "found", the default) or never found ("none"), that rays cast at it hit; on a textured
+// floor ("textured") a feature point on it is hit first when the cast's filter takes feature points.
+using System;
 using Stubs;
 using UnityEngine;
 
@@ -32,6 +34,21 @@ namespace GoogleARCore
     {
     }
 
+    [Flags]
+    public enum TrackableHitFlags
+    {
+        None = 0,
+        PlaneWithinPolygon = 1,
+        FeaturePoint = 8,
+        FeaturePointWithSurfaceNormal = 16,
+        Default = PlaneWithinPolygon | FeaturePointWithSurfaceNormal,
+    }
+
+    public class FeaturePoint : Trackable
+    {
+        internal static readonly FeaturePoint OnFloor = new FeaturePoint();
+    }
+
     public class DetectedPlane : Trackable
     {
         internal static readonly DetectedPlane Floor = new DetectedPlane();
@@ -57,11 +74,12 @@ namespace GoogleARCore
     {
         public static Pose Pose => new Pose(Vector3.zero, Quaternion.Euler(40f, 0f, 0f));
 
-        public static bool Raycast(Vector3 origin, Vector3 direction, out TrackableHit hitResult, float maxDistance = float.PositiveInfinity)
+        public static bool Raycast(Vector3 origin, Vector3 direction, out TrackableHit hitResult, float maxDistance = float.PositiveInfinity,
+            TrackableHitFlags filter = TrackableHitFlags.Default)
         {
             hitResult = default;
             direction = direction.normalized;
-            if (Session.Status != SessionStatus.Tracking || Device.Get("arFloor", "found") != "found" || direction.y >= 0f)
+            if (Session.Status != SessionStatus.Tracking || Device.Get("arFloor", "found") == "none" || direction.y >= 0f)
             {
                 return false;
             }
@@ -73,7 +91,13 @@ namespace GoogleARCore
                 return false;
             }
 
-            hitResult = new TrackableHit(new Pose(origin + direction * distance, floor.CenterPose.rotation), distance, floor);
+            bool featurePoint = Device.Get("arFloor", "found") == "textured" && (filter & (TrackableHitFlags.FeaturePoint | TrackableHitFlags.FeaturePointWithSurfaceNormal)) != 0;
+            if (!featurePoint && (filter & TrackableHitFlags.PlaneWithinPolygon) == 0)
+            {
+                return false;
+            }
+
+            hitResult = new TrackableHit(new Pose(origin + direction * distance, floor.CenterPose.rotation), distance, featurePoint ? FeaturePoint.OnFloor : floor);
             return true;
         }
     }

@@ -128,7 +128,7 @@ class ARManager : MonoBehaviour
 
         Pose devicePose = Frame.Pose;
         TrackableHit hit;
-        bool isFloorFound = Frame.Raycast(devicePose.position, devicePose.rotation * Vector3.forward, out hit);
+        bool isFloorFound = Frame.Raycast(devicePose.position, devicePose.rotation * Vector3.forward, out hit, float.PositiveInfinity, TrackableHitFlags.PlaneWithinPolygon);
 
         if (_placedObject == null)
         {
