@@ -74,6 +74,10 @@ public class TerritoryConfig
 
     public string GetPlatformSpecificAppPage()
     {
+#if UNITY_IOS
+        return _shellDriveAppURLiOS;
+#else
         return _shellDriveAppURLAndroid;
+#endif
     }
 }
