@@ -140,7 +140,7 @@ internal class LocalNotificationManager : SingletonBehaviour<LocalNotificationMa
 
         foreach (var notification in notifications)
         {
-            var timeSpan = notification.Date - DateTime.Now;
+            var timeSpan = notification.Date.ToUniversalTime() - DateTime.UtcNow;
 
             if (timeSpan.TotalMilliseconds < 0) continue; //dates in the past
 
@@ -154,6 +154,6 @@ internal class LocalNotificationManager : SingletonBehaviour<LocalNotificationMa
     private static void SendNotification(TimeSpan delay, string title, string message, Color32 bgColor,
         bool sound = true, bool vibrate = true, bool lights = true, string bigIcon = "")
     {
-        NotificationManager.SendWithAppIcon(delay, title, message, Color.black, NotificationIcon.Star);
+        NotificationManager.SendWithAppIcon(delay, title, message, bgColor, NotificationIcon.Star);
     }
 }
