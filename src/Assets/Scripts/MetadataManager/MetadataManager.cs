@@ -92,7 +92,7 @@ internal class MetadataManager : SingletonBehaviour<MetadataManager>
 
         Debug.Log("Received metadata: " + www.text);
 
-        if (www.text[0] != '{')
+        if (string.IsNullOrEmpty(www.text) || www.text[0] != '{')
         {
             Debug.Log("Invalid metadata - not json");
             yield break;

@@ -26,6 +26,12 @@ internal class QualityManager : SingletonBehaviour<QualityManager>
         }
     }
 
+    protected override void OnDestroy()
+    {
+        base.OnDestroy();
+        CommandHandlers.UnregisterCommandHandlers(this);
+    }
+
     public bool IsDefinitelyLowEndDevice()
     {
         if (SystemInfo.systemMemorySize <= 1024)
