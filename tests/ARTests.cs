@@ -20,9 +20,9 @@ public class ARTests
     static Player ARPhone() => new Player().SavedGame(Cars).Device("arcore", "SupportedInstalled");
 
     [Fact]
-    public void TheARGaragePlacesTheCarOnTheFloorTakesAToySizedPhotoAndGoesBack()
+    public void TheARGaragePlacesTheCarOnATexturedFloorTakesAToySizedPhotoAndGoesBack()
     {
-        var player = ARPhone().Device("cameraPermission", "granted").Device("galleryPermission", "granted");
+        var player = ARPhone().Device("cameraPermission", "granted").Device("galleryPermission", "granted").Device("arFloor", "textured");
         var output = player.Run("wait 10", "down ArMode", "up ArMode", "wait 3", "screen", "down Scale", "up Scale",
             "down Place", "up Place", "wait 2", "screen", "down Save", "up Save", "wait 1", "down Primary", "up Primary",
             "key Escape", "wait 2", "screen", "key Escape", "wait 3", "screen");
@@ -31,7 +31,7 @@ public class ARTests
         Assert.Contains("ARGarage/Tips/Tip2: Move your phone to choose the spot, then tap Place.", screens[0]);
         Assert.Contains("PhotoCapture/marketingText: My BMW M4 Motorsport", screens[1]);
         Assert.Contains("argarage_image_saved:vehicle=BMW_M4_Motorsport:scale=scaled", output);
-        Assert.Single(Directory.GetFiles(Path.Combine(player.Data, "gallery"), "*.png", SearchOption.AllDirectories));
+        Assert.Single(Directory.GetFiles(Path.Combine(player.Data, "gallery"), "*.jpg", SearchOption.AllDirectories));
         Assert.Contains("ARGarage/Tips/Tip2", screens[2]);
         Assert.Contains("GarageUI/VehicleLogo/vehicleSubName: Motorsport", screens[3]);
         Assert.DoesNotContain("ARGarage", screens[3]);

@@ -74,7 +74,8 @@ public class ShopTests
         var save = player.Save; // the R8, affordable, was seen in the shop since it became so
         save["_vehicleManagerSaveData"]["_hasViewedSinceBeingAbleToAfford"]["Audi_R8_LMS"] = true;
         File.WriteAllText(Path.Combine(player.Data, "save.dat"), save.ToString());
-        var output = player.Run(OpenScanner.Concat(new[] { "wait 2", "screen", "camera " + Barcode(player, "5012345000022"), "wait 5", "screen" }).Concat(Player.PhotoThenCustomise).ToArray());
+        // Closed with back before the camera is set up (its tutorial shows), then opened again.
+        var output = player.Run(OpenShop.Concat(new[] { "down Scan", "up Scan", "key Escape", "wait 1" }).Concat(OpenScanner.Skip(OpenShop.Length)).Concat(new[] { "wait 2", "screen", "camera " + Barcode(player, "5012345000022"), "wait 5", "screen" }).Concat(Player.PhotoThenCustomise).ToArray());
 
         Assert.DoesNotContain("CameraPermissionMessage", output);
         Assert.Contains("vehicle_acquired:method=scanned:vehicle=BMW_X6_M", output);
