@@ -271,9 +271,10 @@ class TrackController : SingletonBehaviour<TrackController>
 
         for (int m = minFrom + 1; m < maxFrom; ++m)
         {
-            leftWidths.Add(_tfLeftWidth[MathUtils.Mod(m, Spline.Count)] + margin);
-            rightWidths.Add(_tfRightWidth[MathUtils.Mod(m, Spline.Count)] - margin);
-            racingLineWidths.Add(_tfRacingLine[MathUtils.Mod(m, Spline.Count)]);
+            int index = MathUtils.Mod(m, Spline.Count);
+            leftWidths.Add(_tfLeftWidth[index] + margin);
+            rightWidths.Add(_tfRightWidth[index] - margin);
+            racingLineWidths.Add(_tfRacingLine[index]);
         }
     }
     
