@@ -241,7 +241,7 @@ class BarcodeScannerUI : SingletonBehaviour<BarcodeScannerUI>
         {
             _webcamViewImage.gameObject.SetActive(true);
             _webcamViewImage.texture = _webCamTexture;
-            _webcamViewImage.GetComponent<AspectRatioFitter>().aspectRatio = ((float)_webCamTexture.width / (float)_webCamTexture.height);
+            _webcamViewImage.GetComponent<AspectRatioFitter>().aspectRatio = ((float)_webCamTexture.width / _webCamTexture.height);
             _webcamViewImage.rectTransform.localScale = new Vector3(PlatformXMultiplier, PlatformYMultipiler);
         }
         else
@@ -358,8 +358,8 @@ class BarcodeScannerUI : SingletonBehaviour<BarcodeScannerUI>
         // we map the center to the UI anchoring space, note the textures UVs are bottom up; a -1 multiplier flips it about the centre, as the view's scale does
         var correctedPosition = new Vector2(0.5f + (centerUVScreen.x / _webCamTexture.width - 0.5f) * PlatformXMultiplier, 0.5f - (centerUVScreen.y / _webCamTexture.height - 0.5f) * PlatformYMultipiler);
 
-        float targetAspectRatio = (float)Screen.width / (float)Screen.height;
-        float sourceAspectRatio = (float)_webCamTexture.width / (float)_webCamTexture.height;
+        float targetAspectRatio = (float)Screen.width / Screen.height;
+        float sourceAspectRatio = (float)_webCamTexture.width / _webCamTexture.height;
         // aspect ratio fit in script... give me a break
         var center = new Vector2(0.5f, 0.5f);
         var afterAspect = center + Vector2.Scale(correctedPosition - center, new Vector2(1.0f,targetAspectRatio / sourceAspectRatio));
