@@ -1,7 +1,7 @@
 using System;
 using UnityEngine;
 
-// Draws debug shapes in the scene (GL lines and quads in the original) until disposed; nothing is drawn here.
+// Draws debug shapes in the scene until disposed; nothing is drawn here.
 class StatefulDebugRenderer : IDisposable
 {
     public enum FillMode
