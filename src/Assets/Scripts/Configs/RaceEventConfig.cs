@@ -78,13 +78,13 @@ class RaceEventConfig
                 reward = reward;
                 break;
             case 2:
-                reward = reward / (float)RaceEventConfigs.Instance.CurrencyDivider2ndPlace;
+                reward = reward / RaceEventConfigs.Instance.CurrencyDivider2ndPlace;
                 break;
             case 3:
-                reward = reward / (float)RaceEventConfigs.Instance.CurrencyDivider3rdPlace;
+                reward = reward / RaceEventConfigs.Instance.CurrencyDivider3rdPlace;
                 break;
             default:
-                reward = reward / (float)RaceEventConfigs.Instance.CurrencyDividerAnyOtherPlace;
+                reward = reward / RaceEventConfigs.Instance.CurrencyDividerAnyOtherPlace;
                 break;
 
         }
@@ -101,10 +101,10 @@ class RaceEventConfig
                 reward=reward;
                 break;
             case TimeTrialGoal.Silver:
-                reward = reward / (float)RaceEventConfigs.Instance.CurrencyDivider2ndPlace;
+                reward = reward / RaceEventConfigs.Instance.CurrencyDivider2ndPlace;
                 break;
             case TimeTrialGoal.Bronze:
-                reward = reward / (float)RaceEventConfigs.Instance.CurrencyDivider3rdPlace;
+                reward = reward / RaceEventConfigs.Instance.CurrencyDivider3rdPlace;
                 break;
             default:
                 reward = 0;
