@@ -815,7 +815,7 @@ class RaceController : SingletonBehaviour<RaceController>
 
     Vehicle LoadVehicle(VehicleSpawnPoint spawnpoint, VehicleConfig vehicleConfig)
     {
-        var vehicleObject = (GameObject)Instantiate(vehicleConfig.Load(VehicleConfig.PrefabType.InGame), spawnpoint.transform.position, spawnpoint.transform.rotation);
+        var vehicleObject = Instantiate(vehicleConfig.Load(VehicleConfig.PrefabType.InGame), spawnpoint.transform.position, spawnpoint.transform.rotation);
         vehicleObject.SetActive(true);
         var vehicle = vehicleObject.GetComponent<Vehicle>();
 
