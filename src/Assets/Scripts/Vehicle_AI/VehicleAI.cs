@@ -182,9 +182,8 @@ namespace Assets.Scripts
             var right1 = SplineUtils.GetRightWorldSpace(_raceLineSpline, tfOnLooker);
             Vector3 pointAheadWorldSpace2 = pointAhead + (right1 * _currentRacingLineTargetOffset);
             Vector3 directionToFollow;
-            var temp = pointAheadWorldSpace2 - transform.position;
 
-            directionToFollow = temp.normalized * _splineFollowForceStrength;
+            directionToFollow = (pointAheadWorldSpace2 - transform.position).normalized * _splineFollowForceStrength;
 
             directionToFollow.Normalize();
 
