@@ -179,19 +179,19 @@ namespace Assets.Scripts
                 }
             }
 
-            var right1 = SplineUtils.GetRightWorldSpace(_raceLineSpline, tfOnLooker);
-            Vector3 pointAheadWorldSpace2 = pointAhead + (right1 * _currentRacingLineTargetOffset);
+            var rightAhead = SplineUtils.GetRightWorldSpace(_raceLineSpline, tfOnLooker);
+            Vector3 offsetPointAhead = pointAhead + (rightAhead * _currentRacingLineTargetOffset);
             Vector3 directionToFollow;
 
-            directionToFollow = (pointAheadWorldSpace2 - transform.position).normalized * _splineFollowForceStrength;
+            directionToFollow = (offsetPointAhead - transform.position).normalized * _splineFollowForceStrength;
 
             directionToFollow.Normalize();
 
             if (_debugRendererCollisionChecks)
             {
-                Utils.DebugUtils.DrawPoint(pointAheadWorldSpace2, Color.red);
+                Utils.DebugUtils.DrawPoint(offsetPointAhead, Color.red);
                 Debug.DrawLine(transform.position, transform.position + directionToFollow * 3, Color.green);
-                Debug.DrawLine(transform.position, pointAheadWorldSpace2, Color.white);
+                Debug.DrawLine(transform.position, offsetPointAhead, Color.white);
             }
             float angle;
             {
@@ -257,7 +257,7 @@ namespace Assets.Scripts
             _previousSplineT = _vehicle.CurrentSplineT;
 
 
-            WallCollisionHandling(pointAheadWorldSpace2);
+            WallCollisionHandling(offsetPointAhead);
 
         }
 
@@ -308,13 +308,13 @@ namespace Assets.Scripts
         {
             var splineT = _vehicle.CurrentSplineT;
             var forwards = 1;
-            Vector3 getUpcomingCornerAngle;
+            Vector3 startPointWorldSpace;
             {
-                getUpcomingCornerAngle = _raceLineSpline.ToWorldPosition(_raceLineSpline.MoveByLengthFast(ref splineT, ref forwards, distanceToLookInFrontOfVehicle, CurvyClamping.Loop)); // constant speed
+                startPointWorldSpace = _raceLineSpline.ToWorldPosition(_raceLineSpline.MoveByLengthFast(ref splineT, ref forwards, distanceToLookInFrontOfVehicle, CurvyClamping.Loop)); // constant speed
             }
 
             {
-                getUpcomingCornerAngle += SplineUtils.GetRightWorldSpace(_raceLineSpline, splineT) * _currentRacingLineTargetOffset;
+                startPointWorldSpace += SplineUtils.GetRightWorldSpace(_raceLineSpline, splineT) * _currentRacingLineTargetOffset;
             }
 
             Vector3 pointAheadWorldSpace;
@@ -325,12 +325,12 @@ namespace Assets.Scripts
             
             if (_debugRendererCollisionChecks)
             {
-                Debug.DrawLine(getUpcomingCornerAngle, pointAheadWorldSpace, Color.yellow);
+                Debug.DrawLine(startPointWorldSpace, pointAheadWorldSpace, Color.yellow);
             }
 
             var right = SplineUtils.GetRightWorldSpace(_raceLineSpline, splineT);
             pointAheadWorldSpace += right * _currentRacingLineTargetOffset;
-            Vector3 directionToFollow = (pointAheadWorldSpace - getUpcomingCornerAngle).normalized;
+            Vector3 directionToFollow = (pointAheadWorldSpace - startPointWorldSpace).normalized;
 
             if (_debugRendererCollisionChecks)
             {
@@ -521,39 +521,39 @@ namespace Assets.Scripts
                 blockingVehicle = null;
                 return BlockState.BlockedByWall;
             }
-            foreach (var ourCar in _otherVehicles.OrderBy(otherVehicle => SplineUtils.ShortestDistanceBetween(_vehicle.CurrentSplineT, otherVehicle.CurrentSplineT)))
+            foreach (var otherCar in _otherVehicles.OrderBy(otherVehicle => SplineUtils.ShortestDistanceBetween(_vehicle.CurrentSplineT, otherVehicle.CurrentSplineT)))
             {
-                if (IsVehicleBehind(_vehicle, ourCar))
+                if (IsVehicleBehind(_vehicle, otherCar))
                 {
                     continue;
                 }
                 // if we see that the other vehicle is very close and next to us, abort all plans
-                if (CheckIfVehiclesAdjacentAndOverlapping(_vehicle, ourCar, laneOffset))
+                if (CheckIfVehiclesAdjacentAndOverlapping(_vehicle, otherCar, laneOffset))
                 {
-                    blockingVehicle = ourCar;
+                    blockingVehicle = otherCar;
                     blockingSplineT = _vehicle.CurrentSplineT;
                     return BlockState.BlockedByVeryCloseVehicle;
                 }
 
-                var relativeVelocity = ourCar.Velocity - _vehicle.Velocity;
-                var ourCarSplineBehindT = ourCar.CurrentSplineT - ourCar.RadiusInSplineTf;
-                var ourCarSplineBlockedT = PredictFutureDesiredSplineT(ourCar, relativeVelocity, _collisionEstimationTime / 2f) + _raceLineSpline.DistanceToTF(ourCar.Radius * reserveSpaceMultiplier);
-                if (SplineUtils.Overlaps(splineBehindTf, splineBlockedTf, ourCarSplineBehindT, ourCarSplineBlockedT))
+                var relativeVelocity = otherCar.Velocity - _vehicle.Velocity;
+                var otherCarSplineBehindT = otherCar.CurrentSplineT - otherCar.RadiusInSplineTf;
+                var otherCarSplineBlockedT = PredictFutureDesiredSplineT(otherCar, relativeVelocity, _collisionEstimationTime / 2f) + _raceLineSpline.DistanceToTF(otherCar.Radius * reserveSpaceMultiplier);
+                if (SplineUtils.Overlaps(splineBehindTf, splineBlockedTf, otherCarSplineBehindT, otherCarSplineBlockedT))
                 {
                     // intervals overlap
-                    if (VehiclesOverlapHorizontally(_vehicle, ourCar, laneOffset))
+                    if (VehiclesOverlapHorizontally(_vehicle, otherCar, laneOffset))
                     {
                         if (_debugRendererCollisionChecks)
                         {
                             DrawSplineSegment(_debugCanvas, splineBehindTf, splineBlockedTf, laneOffset,
                                 _vehicle.Radius * 2, new Color(1f, 0f, 0f, 0.3f));
 
-                            DrawSplineSegment(_debugCanvas, ourCarSplineBehindT, ourCarSplineBlockedT,
-                                ourCar.OffsetFromTrackCentre,
+                            DrawSplineSegment(_debugCanvas, otherCarSplineBehindT, otherCarSplineBlockedT,
+                                otherCar.OffsetFromTrackCentre,
                                 _vehicle.Radius * 2, new Color(1f, 0.75f, 0.5f, 0.3f));
                         }
-                        blockingVehicle = ourCar;
-                        blockingSplineT = ourCar.CurrentSplineT;
+                        blockingVehicle = otherCar;
+                        blockingSplineT = otherCar.CurrentSplineT;
                         return BlockState.BlockedByVehicle;
                     }
                 }
@@ -561,8 +561,8 @@ namespace Assets.Scripts
                 {
                     if (_debugRendererCollisionChecks)
                     {
-                        DrawSplineSegment(_debugCanvas, ourCarSplineBehindT, ourCarSplineBlockedT,
-                            ourCar.OffsetFromTrackCentre,
+                        DrawSplineSegment(_debugCanvas, otherCarSplineBehindT, otherCarSplineBlockedT,
+                            otherCar.OffsetFromTrackCentre,
                             _vehicle.Radius * 2, new Color(0f, 0f, 1f, 0.3f));
                     }
                 }
@@ -577,9 +577,9 @@ namespace Assets.Scripts
             return BlockState.NotBlocked;
         }
 
-        private bool IsVehicleBehind(Vehicle vehicle, Vehicle vehicle1)
+        private bool IsVehicleBehind(Vehicle vehicle, Vehicle otherVehicle)
         {
-            var tfDifference = vehicle.CurrentSplineT - vehicle1.CurrentSplineT;
+            var tfDifference = vehicle.CurrentSplineT - otherVehicle.CurrentSplineT;
             // 0.5f = half way round spline
             // < 0.5f = behind and sort of on the spline
             if (tfDifference > 0f && tfDifference < 0.5f)
@@ -661,10 +661,10 @@ namespace Assets.Scripts
 
             var margin = _vehicle.Radius * 1.6f;
 
-            var tracing = new List<float>(5);
-            TrackController.Instance.GetWidthsBetween(minTf, maxTf, leftSidePoints, rightSidePoints, tracing, margin);
+            var racingLineOffsets = new List<float>(5);
+            TrackController.Instance.GetWidthsBetween(minTf, maxTf, leftSidePoints, rightSidePoints, racingLineOffsets, margin);
 
-            racingLineOffset = tracing.Average();
+            racingLineOffset = racingLineOffsets.Average();
         }
 
         private void MoveByLengthEvenFaster(ref float tf, float distance)
