@@ -50,8 +50,7 @@ class AIOptimiser : SingletonBehaviour<AIOptimiser>
 			spawnpoint.transform.position, spawnpoint.transform.rotation);
 		vehicleObject.SetActive(true);
 
-		var v = vehicleObject.GetComponent<Vehicle>();
-		return v;
+		return vehicleObject.GetComponent<Vehicle>();
 	}
 
 	private void Update()
