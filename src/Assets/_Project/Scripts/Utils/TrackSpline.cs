@@ -15,12 +15,12 @@ public class TrackSpline : MonoBehaviour
             float dt = 1.0f;
 
             float from = 0.0f;
-            float v = 0.0f;
-            int counter = 1;
+            float previousFrom = 0.0f;
+            int forwards = 1;
             
             do
             {
-                v = from;
+                previousFrom = from;
 
                 RacingSplinePointMetadata.Data controlLeft = spline.InterpolateMetadata<RacingSplinePointMetadata, RacingSplinePointMetadata.Data>(from);
                 
@@ -30,9 +30,9 @@ public class TrackSpline : MonoBehaviour
                 Vector3 lerpLeft = spline.transform.TransformPoint(spline.InterpolateFast(from));
                 Vector3 right = SplineUtils.GetRightWorldSpace(spline, from);
                 
-                spline.MoveByLengthFast(ref from, ref counter, dt, CurvyClamping.Loop);
+                spline.MoveByLengthFast(ref from, ref forwards, dt, CurvyClamping.Loop);
 
-                if (from < v)
+                if (from < previousFrom)
                     from = 0.0f;
 
                 RacingSplinePointMetadata.Data controlRight = spline.InterpolateMetadata<RacingSplinePointMetadata, RacingSplinePointMetadata.Data>(from);
@@ -41,17 +41,17 @@ public class TrackSpline : MonoBehaviour
                     break;
                 
                 Vector3 lerpRight = spline.transform.TransformPoint(spline.InterpolateFast(from));
-                Vector3 up = SplineUtils.GetRightWorldSpace(spline, from);
+                Vector3 nextRight = SplineUtils.GetRightWorldSpace(spline, from);
 
                 Vector3 topLeft = lerpLeft + offset + right * controlLeft._rightWidth;
                 Vector3 bottomLeft = lerpLeft + offset - right * controlLeft._leftWidth;
-                Vector3 topRight = lerpRight + offset - up * controlRight._leftWidth;
-                Vector3 bottomRight = lerpRight + offset + up * controlRight._rightWidth;
+                Vector3 topRight = lerpRight + offset - nextRight * controlRight._leftWidth;
+                Vector3 bottomRight = lerpRight + offset + nextRight * controlRight._rightWidth;
 
                 debugDraw.DrawPolygon(topLeft, bottomLeft, topRight, bottomRight, new Color(0,1,0,0.3f), StatefulDebugRenderer.FillMode.FILLED);
-                debugDraw.DrawThickLine(new Vector3[] {lerpLeft + offset + right * controlLeft._racingLine, lerpRight + offset + up * controlRight._racingLine}, Vector3.up, TrackMargin, Color.red);
+                debugDraw.DrawThickLine(new Vector3[] {lerpLeft + offset + right * controlLeft._racingLine, lerpRight + offset + nextRight * controlRight._racingLine}, Vector3.up, TrackMargin, Color.red);
             }
-            while (from > v);
+            while (from > previousFrom);
         }
     }
 }
