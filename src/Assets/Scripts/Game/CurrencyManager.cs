@@ -10,9 +10,9 @@ internal class CurrencyManagerSaveData
     {
         get
         {
-            var x = new CurrencyManagerSaveData();
-            x._currencyAmount = 0;
-            return x;
+            var data = new CurrencyManagerSaveData();
+            data._currencyAmount = 0;
+            return data;
         }
     }
 }
