@@ -75,9 +75,9 @@ namespace VehicleColorPicker
             // Get Available Colors
             var vehicleColourConfig = VehicleColourConfig.Instance;
             _colors.Clear();
-            foreach (var vehicle in _currentVehicle.Config.SupportedColorSets)
+            foreach (var colorSetName in _currentVehicle.Config.SupportedColorSets)
             {
-                _colors.AddRange(vehicleColourConfig.GetColorSet(vehicle).Colors);
+                _colors.AddRange(vehicleColourConfig.GetColorSet(colorSetName).Colors);
             }
 
             foreach (var button in _buttons)
@@ -138,7 +138,7 @@ namespace VehicleColorPicker
             var alphaAmount = _alphaShowAnimationCurve.Evaluate(_currentVisibilityAmount);
             for (var index = 0; index < _buttons.Count; index++)
             {
-                var color = _buttons[index];
+                var button = _buttons[index];
                 
                 var distanceFromCenter = index - _currentPosition;
                 var distanceFromCenterMagnitude = Mathf.Abs(distanceFromCenter);
@@ -155,9 +155,9 @@ namespace VehicleColorPicker
                 verticalOffset *= verticalOffsetAmount;
                 alpha *= alphaAmount;
                 
-                var rectTransform = (RectTransform)color.RectTransform;
+                var rectTransform = button.RectTransform;
                 rectTransform.anchoredPosition = new Vector2(positionOffset, verticalOffset);
-                color.SetAlpha(alpha);
+                button.SetAlpha(alpha);
                 rectTransform.localScale = new Vector3(scale, scale, 1f);
             }
 
