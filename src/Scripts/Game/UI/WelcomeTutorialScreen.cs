@@ -102,7 +102,7 @@ public class WelcomeTutorialScreen : SingletonBehaviour<WelcomeTutorialScreen>
 
         for (int i = worker.Length; i < text.Length; ++i)
         {
-            float interpolater = (float)((text.Length - 1) - i) / (float)(_fadedCharacters);
+            float interpolater = (float)((text.Length - 1) - i) / _fadedCharacters;
             Color currentColor = Color.Lerp(_newCharacterColor, _normalColor, interpolater);
             worker.Append("<color=" + currentColor.ToHtml() + ">" + text[i] + "</color>");
         }
