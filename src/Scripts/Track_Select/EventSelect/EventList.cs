@@ -27,8 +27,8 @@ namespace EventSelect {
 
 			_onEventSelected = onEventSelected;
 
-			foreach (var i in _raceEventButtons.Values) {
-				Destroy(i.transform.parent.gameObject);
+			foreach (var eventInfo in _raceEventButtons.Values) {
+				Destroy(eventInfo.transform.parent.gameObject);
 			}
 			_raceEventButtons.Clear();
 			_lastEventUnlocked = null;
