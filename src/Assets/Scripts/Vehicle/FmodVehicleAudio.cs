@@ -1,6 +1,6 @@
 using UnityEngine;
 
-// The vehicle's engine sound (an FMOD event in the original): it plays from Setup until Stop; the human's engine plays
+// The vehicle's engine sound: it plays from Setup until Stop; the human's engine plays
 // louder than the other vehicles'.
 class FmodVehicleAudio : MonoBehaviour
 {
